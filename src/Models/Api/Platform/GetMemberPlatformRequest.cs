@@ -1,0 +1,7 @@
+namespace RalmeRo.Models.Api.Platform
+{
+    public class GetMemberPlatformRequest
+    {
+        public string userid { get; set; } = string.Empty;
+    }
+}
