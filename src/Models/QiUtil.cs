@@ -22,7 +22,7 @@ namespace RalmeRo.Models
     {
         public static string getFileRootPath()
         {
-            var path = Environment.CurrentDirectory.ToString() + "\\TrFiles";
+            var path = Environment.CurrentDirectory.ToString() + "/TrFiles";
             return path;
         }
 
@@ -32,7 +32,7 @@ namespace RalmeRo.Models
         /// </summary>
         public static string getScriptFilePath(int chatType, string chatVer = "")
         {
-            var scriptDir = QiUtil.getFileRootPath() + "\\Scripts\\";
+            var scriptDir = QiUtil.getFileRootPath() + "/Scripts/";
             var path = string.Empty;
             switch (chatType)
             {
@@ -209,7 +209,7 @@ namespace RalmeRo.Models
         /// <param name="dataType">1-为sqlite数据库信息，2-信息本地化指纹数据库</param>
         public static string getDataFilePath(int dataType)
         {
-            var sqliteDir = QiUtil.getFileRootPath() + "\\Datas\\";
+            var sqliteDir = QiUtil.getFileRootPath() + "/Datas/";
             var path = string.Empty;
             switch (dataType)
             {
@@ -229,13 +229,13 @@ namespace RalmeRo.Models
 
         public static string getDataFilePath()
         {
-            return QiUtil.getFileRootPath() + "\\Datas\\" + QiGlobal.SQLITEDBNAME;
+            return QiUtil.getFileRootPath() + "/Datas/" + QiGlobal.SQLITEDBNAME;
         }
 
         public static string getAppRootPath()
         {
             var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            path = path + "\\" + QiGlobal.ROOTPATH;
+            path = path + "/" + QiGlobal.ROOTPATH;
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -250,7 +250,7 @@ namespace RalmeRo.Models
         public static string getSqlitePath()
         {
             var rootPath = QiUtil.getAppRootPath();
-            var path = rootPath + "\\" + QiGlobal.SQLITEDBNAME;
+            var path = rootPath + "/" + QiGlobal.SQLITEDBNAME;
             if (!System.IO.File.Exists(path))
             {
                 System.IO.File.Copy(QiUtil.getDataFilePath(1), path);
@@ -261,7 +261,7 @@ namespace RalmeRo.Models
         public static string getViewCacheRootPath()
         {
             var rootPath = QiUtil.getAppRootPath();
-            var path = rootPath + "\\" + QiGlobal.WEBCACHEDIR;
+            var path = rootPath + "/" + QiGlobal.WEBCACHEDIR;
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -278,7 +278,7 @@ namespace RalmeRo.Models
                 chatId = "default";
             }
             var rootPath = QiUtil.getAppRootPath();
-            var path = rootPath + "\\" + QiGlobal.WEBCACHEDIR + "\\" + chatId;
+            var path = rootPath + "/" + QiGlobal.WEBCACHEDIR + "/" + chatId;
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -296,7 +296,7 @@ namespace RalmeRo.Models
                 if (!string.IsNullOrEmpty(chatId))
                 {
                     var rootPath = QiUtil.getAppRootPath();
-                    var path = rootPath + "\\" + QiGlobal.WEBCACHEDIR + "\\" + chatId;
+                    var path = rootPath + "/" + QiGlobal.WEBCACHEDIR + "/" + chatId;
                     if (System.IO.Directory.Exists(path))
                     {
                         // Recursive delete removes every stored file of the account; an error is
@@ -314,7 +314,7 @@ namespace RalmeRo.Models
         public static string getUserJsonDir()
         {
             var rootPath = QiUtil.getAppRootPath();
-            var path = rootPath + "\\" + QiGlobal.JSONDIR;
+            var path = rootPath + "/" + QiGlobal.JSONDIR;
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -329,7 +329,7 @@ namespace RalmeRo.Models
         public static void buildWebview2Runtime()
         {
             var rootPath = QiUtil.getAppRootPath();
-            var webpath = rootPath + "\\" + QiGlobal.WEBVIEW2RUNTIME;
+            var webpath = rootPath + "/" + QiGlobal.WEBVIEW2RUNTIME;
             if (!System.IO.Directory.Exists(webpath))
             {
                 System.IO.Directory.CreateDirectory(webpath);
@@ -398,7 +398,7 @@ namespace RalmeRo.Models
         public static string getWebview2RuntimePath()
         {
             var rootPath = QiUtil.getAppRootPath();
-            var webpath = rootPath + "\\" + QiGlobal.WEBVIEW2RUNTIME;
+            var webpath = rootPath + "/" + QiGlobal.WEBVIEW2RUNTIME;
             if (!System.IO.Directory.Exists(webpath))
             {
                 System.IO.Directory.CreateDirectory(webpath);
@@ -420,7 +420,7 @@ namespace RalmeRo.Models
         public static string getUserSelfJsonPath(string userId)
         {
             var rootPath = QiUtil.getUserJsonDir();
-            var path = rootPath + "\\" + userId.ToUpper();
+            var path = rootPath + "/" + userId.ToUpper();
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -431,7 +431,7 @@ namespace RalmeRo.Models
         public static string getUserLangDir()
         {
             var rootPath = QiUtil.getAppRootPath();
-            var path = rootPath + "\\" + QiGlobal.LANGDIR;
+            var path = rootPath + "/" + QiGlobal.LANGDIR;
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -442,7 +442,7 @@ namespace RalmeRo.Models
         public static string getLogsPath()
         {
             var rootPath = QiUtil.getAppRootPath();
-            var path = rootPath + "\\" + QiGlobal.LOGDIR;
+            var path = rootPath + "/" + QiGlobal.LOGDIR;
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -878,7 +878,7 @@ namespace RalmeRo.Models
         /// </summary>
         public static string getIncludeFilePath(string scriptType)
         {
-            var includeDir = QiUtil.getFileRootPath() + "\\Includes\\";
+            var includeDir = QiUtil.getFileRootPath() + "/Includes/";
             var path = string.Empty;
             switch (scriptType)
             {

@@ -13,7 +13,7 @@ namespace RalmeRo.Models.Api
                 RestApi restApi = new RestApi();
                 // 本地服务器地址
                 CurrLine currLine = new CurrLine();
-                string local_api_url = currLine.getWebApiUrl() + "script\\" + code;
+                string local_api_url = currLine.getWebApiUrl() + "script/" + code;
                 return await restApi.getWebApiResponse(local_api_url, "", true, "GET");
             }
             catch (Exception ex)

@@ -26,7 +26,7 @@ namespace RalmeRo.Models.Data
         {
             if (string.IsNullOrEmpty(_curruserJsonFilePath))
             {
-                _curruserJsonFilePath = QiUtil.getUserJsonDir() + "\\" + QiGlobal.CURRUSERJSON;
+                _curruserJsonFilePath = QiUtil.getUserJsonDir() + "/" + QiGlobal.CURRUSERJSON;
             }
             return _curruserJsonFilePath;
         }
@@ -34,7 +34,7 @@ namespace RalmeRo.Models.Data
         {
             if (string.IsNullOrEmpty(_curruserRemindFilePath))
             {
-                _curruserRemindFilePath = QiUtil.getUserJsonDir() + "\\" + QiGlobal.CURRREMINDJSON;
+                _curruserRemindFilePath = QiUtil.getUserJsonDir() + "/" + QiGlobal.CURRREMINDJSON;
             }
             return _curruserRemindFilePath;
         }

@@ -387,7 +387,7 @@ namespace RalmeRo.Models.FastMessage
             Curruser curruser = new Curruser();
             // Throws if no user is active; getFastMessageSetInfo catches that and returns
             // defaults.
-            return QiUtil.getUserSelfJsonPath(curruser.getActiveCurrUser().curruser_uid) + "\\fastset.json";
+            return QiUtil.getUserSelfJsonPath(curruser.getActiveCurrUser().curruser_uid) + "/fastset.json";
         }
 
         /// <summary>

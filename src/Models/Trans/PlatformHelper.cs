@@ -65,7 +65,7 @@ namespace RalmeRo.Models.Trans
         {
             if (string.IsNullOrEmpty(_platformFilePath))
             {
-                _platformFilePath = QiUtil.getUserJsonDir() + "\\" + QiGlobal.PLATFORMJSON;
+                _platformFilePath = QiUtil.getUserJsonDir() + "/" + QiGlobal.PLATFORMJSON;
             }
 
             return _platformFilePath;
@@ -80,7 +80,7 @@ namespace RalmeRo.Models.Trans
         {
             string accountId = request.accountid;
             string sourceLang = request.sourceLang;
-            string filePath = QiUtil.getUserLangDir() + "\\lang_" + accountId;
+            string filePath = QiUtil.getUserLangDir() + "/lang_" + accountId;
 
             if (!string.IsNullOrEmpty(sourceLang))
             {
