@@ -1,0 +1,10 @@
+// Facebook_Messenger chat script (stand-in): marks the page and reports it to the program's callback object.
+(function () {
+    if (window.__chatScript) return;
+    window.__chatScript = "Facebook_Messenger";
+    var objs = window.chrome && chrome.webview && chrome.webview.hostObjects;
+    for (var name in (objs || {})) {
+        if (objs[name] && objs[name].setPageId) objs[name].setPageId("Facebook_Messenger:" + location.pathname);
+    }
+    console.log("chat script Facebook_Messenger loaded");
+})();

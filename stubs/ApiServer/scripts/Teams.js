@@ -1,0 +1,10 @@
+// Teams chat script (stand-in): marks the page and reports it to the program's callback object.
+(function () {
+    if (window.__chatScript) return;
+    window.__chatScript = "Teams";
+    var objs = window.chrome && chrome.webview && chrome.webview.hostObjects;
+    for (var name in (objs || {})) {
+        if (objs[name] && objs[name].setPageId) objs[name].setPageId("Teams:" + location.pathname);
+    }
+    console.log("chat script Teams loaded");
+})();
