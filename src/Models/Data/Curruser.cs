@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using RalmeRo.Models;
+using RalmeRo.Models.Api.Member;
 using RalmeRo.Models.Data.Context;
 using RalmeRo.Models.Data.Entity;
 
@@ -77,6 +78,64 @@ namespace RalmeRo.Models.Data
                 // Any read or parse failure returns null, the same as no active user.
                 return null;
             }
+        }
+
+        /// <summary>
+        /// 保存登录成功的账号：本账号记录设为活动，其余设为非活动，并写入会话JSON
+        /// </summary>
+        /// <param name="login"></param>
+        public void saveLoginUser(MemberLoginResponse login)
+        {
+            try
+            {
+                using (CurruserContext context = new CurruserContext())
+                {
+                    foreach (CurruserEntity row in context.tbl_curruser.Where(t => t.curruser_isactive == true))
+                    {
+                        row.curruser_isactive = false;
+                    }
+                    CurruserEntity? user = context.tbl_curruser.FirstOrDefault(t => t.curruser_uid == login.uid);
+                    if (user == null)
+                    {
+                        user = new CurruserEntity { curruser_id = getDbUtil().buildNewId(), curruser_uid = login.uid };
+                        context.tbl_curruser.Add(user);
+                    }
+                    user.curruser_token = login.token;
+                    user.curruser_name = login.name;
+                    user.curruser_issub = login.issub;
+                    user.curruser_isactive = true;
+                    user.curruser_expires = login.expires;
+                    context.SaveChanges();
+                    writeJson(JsonConvert.SerializeObject(user));
+                }
+            }
+            catch (Exception ex)
+            {
+                QiLog.error(ex, "saveLoginUser(" + login.uid + ") error!");
+            }
+        }
+
+        /// <summary>
+        /// 退出登录：全部账号设为非活动，删除会话JSON
+        /// </summary>
+        public void logout()
+        {
+            try
+            {
+                using (CurruserContext context = new CurruserContext())
+                {
+                    foreach (CurruserEntity row in context.tbl_curruser.Where(t => t.curruser_isactive == true))
+                    {
+                        row.curruser_isactive = false;
+                    }
+                    context.SaveChanges();
+                }
+            }
+            catch (Exception ex)
+            {
+                QiLog.error(ex, "logout() error!");
+            }
+            removeJson();
         }
 
         #region 用户登入的记忆账号与密码操作
@@ -177,6 +236,15 @@ namespace RalmeRo.Models.Data
         {
             // Overwrites the whole session file.
             System.IO.File.WriteAllText(getCurruserJsonFilePath(), json);
+        }
+
+        /// <summary>
+        /// 删除会话JSON（启动时与退出登录时）
+        /// </summary>
+        public void removeJson()
+        {
+            string jsonPath = getCurruserJsonFilePath();
+            if (System.IO.File.Exists(jsonPath)) System.IO.File.Delete(jsonPath);
         }
 
         /// <summary>

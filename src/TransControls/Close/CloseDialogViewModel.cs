@@ -29,6 +29,7 @@ namespace RalmeRo.TransControls.Close
         {
             //退出程序前关闭全部SingBox实例
             SingBoxService.CleanAllSingBox();
+            App.getChatsetTaskService().Stop();
             _currWindow?.Close();
             // Environment.Exit ends the process right away, including any other windows and
             // background threads.
