@@ -1,4 +1,4 @@
-// Stands in for SukiUI's SukiTheme: the Fluent theme plus the templates of the stand-in controls (SukiTheme.axaml).
+// Stands in for SukiUI's SukiTheme: the templates of the stand-in controls (SukiTheme.axaml); FluentTheme comes from the app.
 using Avalonia.Markup.Xaml;
 using Avalonia.Styling;
 
