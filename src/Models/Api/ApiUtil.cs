@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using RalmeRo.Models.UserUtils;
 
 namespace RalmeRo.Models.Api
 {

@@ -4,11 +4,9 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using RalmeRo.Models.Api;
 using RalmeRo.Models.Api.ChatSet;
-using RalmeRo.Models.Api.Util;
 
 using RalmeRo.Models.Data;
 
-using RalmeRo.Models.LogModels;
 
 namespace RalmeRo.Models.ChatSet
 {

@@ -407,7 +407,7 @@ namespace RalmeRo.Models.ChatSet
                                 if (oldName!= saveInfo.chatset_title)
                                 {
                                     CommentHelper commentHelper=new CommentHelper();
-                                    commentHelper.updateChatsetName(saveInfo.chatset_groupid, userId,saveInfo.chatset_title);
+                                    commentHelper.updateChatsetName(newId, userId,saveInfo.chatset_title);
 
                                 }
                             }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Avalonia.Threading;
-using LanguageIdentification;
 using Newtonsoft.Json;
-using RalmeRo.Models.LogModels;
 using RalmeRo.Models.Trans;
 using RalmeRo.TransControls.Chat;
 

@@ -4,11 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalmeRo.Models.Api.ChatSet;
-using RalmeRo.Models.Api.Util;
 using RalmeRo.Models.Data;
 using RalmeRo.Models.Data.Context;
 using RalmeRo.Models.Data.Entity;
-using RalmeRo.Models.LogModels;
 using RalmeRo.TransControls.Chat;
 
 namespace RalmeRo.Models.Comment

@@ -7,7 +7,6 @@ using System.Timers;
 using RalmeRo.Models;
 using RalmeRo.Models.Data;
 using RalmeRo.Models.FastMessage;
-using RalmeRo.Models.Url;
 using RalmeRo.TransControls.Webview2Browser;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -19,7 +18,6 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
 using RalmeRo.TransControls.Cookie;
-using RalmeRo.Models.Platform;
 using RalmeRo.Models.Trans;
 using Avalonia.Threading;
 using Avalonia.Styling;
@@ -28,9 +26,7 @@ using Avalonia.LogicalTree;
 using RalmeRo.Models.Api.Platform;
 using System.Collections.ObjectModel;
 using SukiUI.Controls;
-using RalmeRo.Models.Api.Url;
 using RalmeRo.TransControls.Session;
-using RalmeRo.Models.Api.Session;
 using RalmeRo.Models.Api.Member;
 using Material.Icons;
 using RalmeRo.ViewModels;
@@ -38,7 +34,6 @@ using RalmeRo.ViewModels;
 using RalmeRo.Models.ChatSet;
 using RalmeRo.Models.Comment;
 using RalmeRo.Models.Api.ChatSet;
-using RalmeRo.Models.Api.Chat;
 using RalmeRo.TransControls.Message;
 
 
@@ -976,7 +971,7 @@ namespace RalmeRo.TransControls.Chat
         {
             // The checkbox binding has already updated IsGroupTransOpen, so the new state is sent.
             // ChatId must parse as a long here and in the other toggles.
-            var getChatInfoResponse = getChatsetHelper().setGroupOpen(Int64.Parse(ChatId),IsGroupTransOpen);
+            getChatsetHelper().setGroupOpen(Int64.Parse(ChatId),IsGroupTransOpen);
 
             string info = "群组翻译关闭";
             if(IsGroupTransOpen)
@@ -996,7 +991,7 @@ namespace RalmeRo.TransControls.Chat
         [RelayCommand]
         private void CommentOpenChangeEvent(bool isShow = false)
         {
-            var getChatInfoResponse = getChatsetHelper().setCommentOpen(Int64.Parse(ChatId), IsCommentOpen);
+            getChatsetHelper().setCommentOpen(Int64.Parse(ChatId), IsCommentOpen);
 
             string info = "备注关";
             if (IsCommentOpen)
@@ -1017,7 +1012,7 @@ namespace RalmeRo.TransControls.Chat
         {
             // The toast is always shown here, unlike the other toggles, which show it only when
             // isShow is true.
-            var getChatInfoResponse = getChatsetHelper().setTransOpen(Int64.Parse(ChatId), IsTransOpen);
+            getChatsetHelper().setTransOpen(Int64.Parse(ChatId), IsTransOpen);
             string info = "翻译关闭，发送消息将原文发出";
             if (IsTransOpen)
             {
