@@ -5,12 +5,12 @@ using Lingua;
 namespace RalmeRo.Models.Trans
 {
     /// <summary>
-    /// 语言识别（Lingua）：判断文本是否为给定语言
+    /// 语言识别（Lingua，低精度模式：载入快、内存小）：判断文本是否为给定语言
     /// </summary>
     internal class LangIdHelper
     {
         private static readonly Lazy<LanguageDetector> _detector =
-            new Lazy<LanguageDetector>(() => LanguageDetectorBuilder.FromAllLanguages().Build());
+            new Lazy<LanguageDetector>(() => LanguageDetectorBuilder.FromAllLanguages().WithLowAccuracyMode().Build());
 
         /// <summary>
         /// 识别文本的语言代码（ISO 639-1 小写），无法识别时为空
