@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Input;
-using RalmeRo.LocalizeLangs;
 
 namespace RalmeRo.TransControls.Chat
 {

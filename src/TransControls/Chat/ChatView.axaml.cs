@@ -1,5 +1,8 @@
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Layout;
 using Avalonia.Interactivity;
 using Avalonia.Platform;
 using Avalonia.Threading;
@@ -11,12 +14,38 @@ using RalmeRo.Models.FastMessage;
 
 namespace RalmeRo.TransControls.Chat;
 
+/// <summary>
+/// 聊天视图，适配Avalonia
+/// </summary>
 public partial class ChatView : UserControl
 {
+    /// <summary>
+    /// 行应用转换器资源
+    /// </summary>
+    private static readonly ProxyApplyRowConverter ApplyRowConverter = new ProxyApplyRowConverter();
+
+    /// <summary>
+    /// 行号模板：显示所在行的 Tag，居中
+    /// </summary>
+    private static readonly FuncDataTemplate<object> RowIndexTemplate = new FuncDataTemplate<object>((item, scope) => new TextBlock
+    {
+        VerticalAlignment = VerticalAlignment.Center,
+        HorizontalAlignment = HorizontalAlignment.Center,
+        [!TextBlock.TextProperty] = new Binding("Tag")
+        {
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+            {
+                AncestorType = typeof(DataGridRow)
+            }
+        }
+    });
+
     public ChatView(long groupId,string chatId, SukiUI.Toasts.ISukiToastManager toaManager, ChatGroupViewModel groupVm)
     {
         InitializeComponent();
+        buildLayout();
         DataContext = new ChatViewModel(this,groupId, chatId, toaManager, groupVm);
+        OutSendTextBox.ItemFilter = (search, item) => (DataContext as ChatViewModel)?.CustomFilter(search ?? string.Empty).Contains(item) ?? false;
         ChatSetTab.SelectionChanged += TabControl_SelectionChanged;
     }
 
@@ -74,10 +103,22 @@ public partial class ChatView : UserControl
     /// <summary>
     /// Parameterless constructor sets no DataContext, so the handlers that cast to ChatViewModel
     /// expect the other constructor.
+    /// The row-number template and the row-apply converter are static, so all chat views share
+    /// one instance of each, and the constructor only builds the layout.
     /// </summary>
     public ChatView()
     {
         InitializeComponent();
+        buildLayout();
+    }
+
+    /// <summary>
+    /// 快捷回复表格加行号列；代理明细行仅在使用代理时可编辑
+    /// </summary>
+    private void buildLayout()
+    {
+        FastSendListGrid.Columns.Insert(0, new DataGridTemplateColumn { Header = "", Width = new DataGridLength(36), CellTemplate = RowIndexTemplate });
+        ProxyRowsPanel[!IsEnabledProperty] = new Binding(nameof(ChatViewModel.IsProxy)) { Converter = ApplyRowConverter };
     }
 
     public void reloadChat()

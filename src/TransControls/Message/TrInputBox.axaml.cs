@@ -40,3 +40,41 @@ namespace RalmeRo.TransControls.Message
 
     }
 }
+
+namespace RalmeRo.TransControls.Message
+{
+    /// <summary>
+    /// 修改聊天名称窗口，确定时返回 true
+    /// </summary>
+    public partial class TrInputBox : SukiUI.Controls.SukiWindow
+    {
+        public TrInputBox()
+        {
+            InitializeComponent();
+        }
+
+        public TrInputBox(long chatId, bool isShowCancel = true) : this()
+        {
+            DataContext = new TrInputBoxViewModel(chatId, isShowCancel);
+        }
+
+        private async void ButtonOk_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
+        {
+            if (DataContext is TrInputBoxViewModel vm)
+            {
+                if (string.IsNullOrEmpty(vm.ChatTitle.Trim()))
+                {
+                    await TrMessageBoxWindow.ShowDialog(this, "请输入名称", true);
+                    return;
+                }
+                vm.setNewTitle();
+            }
+            Close(true);
+        }
+
+        private void ButtonCancel_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
+        {
+            Close(false);
+        }
+    }
+}
