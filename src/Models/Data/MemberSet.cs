@@ -46,25 +46,21 @@ namespace RalmeRo.Models.Data
         /// <summary>
         /// 保存缓存天数
         /// </summary>
-        public bool saveMembersetInfo(string uid, int cacheDays, int trCacheDays)
+        public bool saveMembersetInfo(MemberSetEntity info)
         {
             try
             {
-                getMembersetInfo(uid);
+                getMembersetInfo(info.memberset_uid);
                 using (MemberSetContext ctx = new MemberSetContext())
                 {
-                    var info = ctx.tbl_memberset.Find(uid);
-                    if (info == null) return false;
-                    info.memberset_cachedays = cacheDays;
-                    info.memberset_trcachedays = trCacheDays;
                     info.memberset_updatetime = DateTime.Now;
-                    ctx.SaveChanges();
-                    return true;
+                    ctx.Update(info);
+                    return ctx.SaveChanges() > 0;
                 }
             }
             catch (Exception ex)
             {
-                QiLog.error(ex, "saveMembersetInfo(" + uid + ") error!");
+                QiLog.error(ex, "saveMembersetInfo(" + info.memberset_uid + ") error!");
                 return false;
             }
         }
