@@ -32,7 +32,7 @@ namespace RalmeRo.Tests.Models
             Assert.Equal(9, second.items.Count);
             Assert.Equal(first.items.Select(g => g.chatsetgroup_id), second.items.Select(g => g.chatsetgroup_id));
             Assert.Equal("分组_01", second.items[0].chatsetgroup_title);
-            Assert.Equal("09:分组_09 (0/20) ", _h.getGroupComboOptions(true)[8].Text);
+            Assert.Equal($"09:分组_09 (0/{QiGlobal.MAX_CHAT_NUM}) ", _h.getGroupComboOptions(true)[8].Text);
         }
 
         [Fact]
