@@ -25,7 +25,7 @@ public partial class ChatAddView : UserControl
             {
                 Content = item.ChatName,
                 GroupName = "ChatTypeRadio",
-                Margin = new Avalonia.Thickness(0, 0, 12, 6),
+                Margin = new Avalonia.Thickness(0, 0, 10, 0),
                 [!RadioButton.IsCheckedProperty] = new Binding(nameof(ChatAddViewModel.ChatType))
                 {
                     Mode = BindingMode.TwoWay,

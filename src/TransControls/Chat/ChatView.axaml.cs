@@ -91,7 +91,7 @@ public partial class ChatView : UserControl
         }
         else { 
         vm.OutSendToolTip = "打开外部发送";
-            vm.PopupSendKind = Material.Icons.MaterialIconKind.SendToMobile;
+            vm.PopupSendKind = Material.Icons.MaterialIconKind.Send;
         }
         // Set after the SelectionChanged handler is attached in the constructor, so this
         // assignment also writes the same index back to GlobalState.
