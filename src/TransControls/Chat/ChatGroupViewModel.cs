@@ -57,6 +57,19 @@ public partial class ChatGroupViewModel : ViewModelBase
         ToastManager = toastManager;
         DialogManager = dialogManager;
         _mainVm = mainVm;
+        // 浏览器是原生子窗口，会盖住窗口内的对话框：对话框显示期间隐藏
+        DialogManager.ActiveDialogChanged += (_, _) => setBrowserVisible(DialogManager.ActiveDialog == null);
+    }
+
+    private void setBrowserVisible(bool isVisible)
+    {
+        foreach (var tab in getChatTabs())
+        {
+            if (tab.Content is ChatView chatView)
+            {
+                chatView.ChatViewPanel.IsVisible = isVisible;
+            }
+        }
     }
 
     public TabControl getTabControl()
