@@ -1,10 +1,8 @@
-// Fbbiz chat script (stand-in): marks the page and reports it to the program's callback object.
+// Fbbiz chat script (stand-in): marks the page and reports it to the program's ChatCallbackFunc host object.
 (function () {
     if (window.__chatScript) return;
     window.__chatScript = "Fbbiz";
-    var objs = window.chrome && chrome.webview && chrome.webview.hostObjects;
-    for (var name in (objs || {})) {
-        if (objs[name] && objs[name].setPageId) objs[name].setPageId("Fbbiz:" + location.pathname);
-    }
+    var host = window.chrome && chrome.webview && chrome.webview.hostObjects.ChatCallbackFunc;
+    if (host) host.setPageId("Fbbiz:" + location.pathname);
     console.log("chat script Fbbiz loaded");
 })();

@@ -1,10 +1,8 @@
-// Line chat script (stand-in): marks the page and reports it to the program's callback object.
+// Line chat script (stand-in): marks the page and reports it to the program's ChatCallbackFunc host object.
 (function () {
     if (window.__chatScript) return;
     window.__chatScript = "Line";
-    var objs = window.chrome && chrome.webview && chrome.webview.hostObjects;
-    for (var name in (objs || {})) {
-        if (objs[name] && objs[name].setPageId) objs[name].setPageId("Line:" + location.pathname);
-    }
+    var host = window.chrome && chrome.webview && chrome.webview.hostObjects.ChatCallbackFunc;
+    if (host) host.setPageId("Line:" + location.pathname);
     console.log("chat script Line loaded");
 })();

@@ -1,10 +1,8 @@
-// LineBiz chat script (stand-in): marks the page and reports it to the program's callback object.
+// LineBiz chat script (stand-in): marks the page and reports it to the program's ChatCallbackFunc host object.
 (function () {
     if (window.__chatScript) return;
     window.__chatScript = "LineBiz";
-    var objs = window.chrome && chrome.webview && chrome.webview.hostObjects;
-    for (var name in (objs || {})) {
-        if (objs[name] && objs[name].setPageId) objs[name].setPageId("LineBiz:" + location.pathname);
-    }
+    var host = window.chrome && chrome.webview && chrome.webview.hostObjects.ChatCallbackFunc;
+    if (host) host.setPageId("LineBiz:" + location.pathname);
     console.log("chat script LineBiz loaded");
 })();

@@ -1,10 +1,8 @@
-// Tiktok chat script (stand-in): marks the page and reports it to the program's callback object.
+// Tiktok chat script (stand-in): marks the page and reports it to the program's ChatCallbackFunc host object.
 (function () {
     if (window.__chatScript) return;
     window.__chatScript = "Tiktok";
-    var objs = window.chrome && chrome.webview && chrome.webview.hostObjects;
-    for (var name in (objs || {})) {
-        if (objs[name] && objs[name].setPageId) objs[name].setPageId("Tiktok:" + location.pathname);
-    }
+    var host = window.chrome && chrome.webview && chrome.webview.hostObjects.ChatCallbackFunc;
+    if (host) host.setPageId("Tiktok:" + location.pathname);
     console.log("chat script Tiktok loaded");
 })();

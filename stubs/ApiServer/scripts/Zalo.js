@@ -1,10 +1,8 @@
-// Zalo chat script (stand-in): marks the page and reports it to the program's callback object.
+// Zalo chat script (stand-in): marks the page and reports it to the program's ChatCallbackFunc host object.
 (function () {
     if (window.__chatScript) return;
     window.__chatScript = "Zalo";
-    var objs = window.chrome && chrome.webview && chrome.webview.hostObjects;
-    for (var name in (objs || {})) {
-        if (objs[name] && objs[name].setPageId) objs[name].setPageId("Zalo:" + location.pathname);
-    }
+    var host = window.chrome && chrome.webview && chrome.webview.hostObjects.ChatCallbackFunc;
+    if (host) host.setPageId("Zalo:" + location.pathname);
     console.log("chat script Zalo loaded");
 })();
