@@ -235,6 +235,7 @@ public partial class ChatGroupViewModel : ViewModelBase
             var chatTab = findChatTab(chatId);
             if (chatTab != null)
             {
+                ((chatTab.Content as ChatView)?.ChatViewPanel.Child as Webview2Browser.ChatWebviewBrowser)?.closeBrowser();
                 getTabControl().Items.Remove(chatTab);
             }
             IsEmptyGroup = getTabControl().Items.Count == 0;

@@ -76,6 +76,14 @@ public partial class ChatWebviewBrowser : UserControl
 
 
     /// <summary>
+    /// Closes the chat's browser (and its proxy process) when the chat itself is closed.
+    /// </summary>
+    public void closeBrowser()
+    {
+        _webview?.Dispose();
+    }
+
+    /// <summary>
     /// Disposes the old host and detaches it before creating a new one with the same group, chat
     /// and view, so only one host is ever attached to the wrapper.
     /// </summary>
