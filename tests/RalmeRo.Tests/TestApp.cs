@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Headless;
 
 [assembly: AvaloniaTestApplication(typeof(RalmeRo.Tests.TestApp))]
+// Tests share one data folder setting (XDG_CONFIG_HOME), so they run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace RalmeRo.Tests
 {
