@@ -16,10 +16,21 @@ static class Program
     [DllImport("libc", EntryPoint = "prctl")]
     static extern int prctl(int option, string name, IntPtr a, IntPtr b, IntPtr c);
 
+    [DllImport("libc", EntryPoint = "execv")]
+    static extern int execv(string path, string?[] argv);
+
     static int Main(string[] args)
     {
-        // The program is looked for by the name "sing-box" (the file is sing-box.exe).
-        if (OperatingSystem.IsLinux()) prctl(15 /* PR_SET_NAME */, "sing-box", 0, 0, 0);
+        // The program is looked for by the name "sing-box" while the file is sing-box.exe: on Linux
+        // that name comes from the first argument and the thread name, so it restarts itself once
+        // (same process) with "sing-box" as first argument and names its thread the same.
+        if (OperatingSystem.IsLinux())
+        {
+            string argv0 = File.ReadAllText("/proc/self/cmdline").Split('\0')[0];
+            if (argv0 != "sing-box")
+                execv("/proc/self/exe", new[] { "sing-box" }.Concat(args).Append(null).ToArray());
+            prctl(15 /* PR_SET_NAME */, "sing-box", 0, 0, 0);
+        }
         int ci = Array.FindIndex(args, a => a == "-c" || a == "--config");
         if (args.Length == 0 || args[0] != "run" || ci < 0 || ci + 1 >= args.Length)
         {
