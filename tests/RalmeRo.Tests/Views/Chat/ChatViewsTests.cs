@@ -4,6 +4,8 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using RalmeRo.Models;
 using RalmeRo.Models.ChatSet;
+using RalmeRo.Models.Data;
+using RalmeRo.ViewModels;
 using RalmeRo.Tests.Models;
 using RalmeRo.TransControls.Chat;
 using RalmeRo.TransControls.Message;
@@ -54,6 +56,20 @@ namespace RalmeRo.Tests.Views.Chat
             Assert.Equal(9, groupItems.Count);
             Assert.All(groupItems, item => Assert.IsType<ChatGroupView>(item.PageContent));
             Assert.Equal(new ChatSetHelper().getChatsetGroupList().items.Select(g => long.Parse(g.chatsetgroup_id)), groupItems.Select(i => (long)i.Tag!));
+        }
+
+        [AvaloniaFact]
+        public void ReLogin_SignsOutAndReallyClosesTheMainWindow()
+        {
+            var window = new MainWindow();
+            window.Show();
+            window.Close();
+            Assert.True(window.IsVisible);
+
+            ((MainWindowViewModel)window.DataContext!).ReLoginCommand.Execute(null);
+            Dispatcher.UIThread.RunJobs();
+            Assert.False(window.IsVisible);
+            Assert.Null(new Curruser().getActiveCurrUser());
         }
 
         [AvaloniaFact]
