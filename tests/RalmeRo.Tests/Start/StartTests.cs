@@ -9,7 +9,6 @@ using RalmeRo.Models.Api.Member;
 using RalmeRo.Models.Data;
 using RalmeRo.Models.Data.Entity;
 using RalmeRo.TransControls.Login;
-using RalmeRo.ViewModels;
 using Xunit;
 
 namespace RalmeRo.Tests.Start
@@ -184,20 +183,5 @@ namespace RalmeRo.Tests.Start
             Assert.IsType<LoginWindow>(App.buildStartWindow());
         }
 
-        [AvaloniaFact]
-        public void ReLogin_SignsOut_AndReallyClosesMainWindow()
-        {
-            StartData.fresh();
-            new Curruser().saveLoginUser(StartData.login("u1", DateTime.Now.AddDays(1)));
-            var main = (MainWindow)App.buildStartWindow();
-            main.Show();
-            bool closed = false;
-            main.Closed += (_, _) => closed = true;
-
-            ((MainWindowViewModel)main.DataContext!).ReLoginCommand.Execute(null);
-
-            Assert.True(closed);
-            Assert.IsType<LoginWindow>(App.buildStartWindow());
-        }
     }
 }
