@@ -182,6 +182,5 @@ namespace RalmeRo.Tests.Start
             new Curruser().saveLoginUser(StartData.login("u1", DateTime.Now.AddMinutes(-1)));
             Assert.IsType<LoginWindow>(App.buildStartWindow());
         }
-
     }
 }
