@@ -7,14 +7,19 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.EntityFrameworkCore;
 using RalmeRo.Models;
+using RalmeRo.Models.ChatSet;
+using RalmeRo.Models.ChatViewUtil;
 using RalmeRo.Models.Data;
 using RalmeRo.Models.Data.Context;
 using RalmeRo.Models.Data.Entity;
 using RalmeRo.Tests.Models;
+using RalmeRo.TransControls.Badge;
 using RalmeRo.TransControls.CacheSet;
+using RalmeRo.TransControls.Chat;
 using RalmeRo.TransControls.Customer;
 using RalmeRo.TransControls.FastSend;
 using RalmeRo.TransControls.LoadScript;
+using SukiUI.Controls;
 using SukiUI.Dialogs;
 using SukiUI.Toasts;
 using Xunit;
@@ -115,22 +120,36 @@ namespace RalmeRo.Tests.Views.Other
         }
 
         [AvaloniaFact]
-        public void CustomerNotesAreWrittenFromTheChatListedEditedAndDeleted()
+        public async Task CustomerNotesAreWrittenFromTheChatListedEditedAndDeleted()
         {
-            bool saved = false;
-            var chatEdit = show(new CustomerEditView(7, "user1", () => saved = true, () => { }));
+            // A chat page in a window; its script asks for the note window of customer user1.
+            var group = new ChatSetHelper().getChatsetGroupList().items[0];
+            var groupView = new ChatGroupView(long.Parse(group.chatsetgroup_id), group.chatsetgroup_title,
+                new SukiSideMenuItem { Header = new Badge { Title = "g" } }, _toasts, _dialogs, null);
+            var host = new SukiWindow { Content = groupView };
+            host.Show();
+            var groupVm = (ChatGroupViewModel)groupView.DataContext!;
+            await new ChatAddViewModel(null, groupVm) { ChatType = "whatsapp", AddNum = 1 }.SaveChat();
+            Dispatcher.UIThread.RunJobs();
+            var chatVm = (ChatViewModel)((ChatView)groupVm.getChatTabs().Single().Content!).DataContext!;
+            await new ChatCallbackFunc(chatVm.ChatId, chatVm).setCommentInfo("user1");
+            var window = Assert.IsType<CommentEditWindow>(host.OwnedWindows.Single());
+            var chatEdit = (CustomerEditView)window.FindControl<ContentControl>("EditContent")!.Content!;
+
             click(chatEdit, "保 存");
             Assert.Equal("姓名不能为空", chatEdit.FindControl<TextBlock>("MsgText")!.Text);
             chatEdit.FindControl<TextBox>("NameTextBox")!.Text = "王先生";
             chatEdit.FindControl<ComboBox>("StatusComboBox")!.SelectedIndex = 2;
             chatEdit.FindControl<WrapPanel>("TagPanel")!.Children.OfType<CheckBox>().First(c => (string)c.Content! == "重要").IsChecked = true;
             click(chatEdit, "保 存");
-            Assert.True(saved);
+            Assert.False(window.IsVisible);
+            Assert.Contains("王先生", chatVm.getCommentInfo("user1"));
 
             var list = show(new CustomerListView(_dialogs, _toasts));
             var vm = (CustomerListViewModel)list.DataContext!;
             var note = Assert.Single(vm.CustomerList!);
             Assert.Equal(("user1", "王先生", "2", "重要"), (note.comment_usercode, note.comment_name, note.comment_status, note.comment_tags));
+            Assert.Equal(chatVm.ChatId, note.comment_chatset);
 
             var grid = list.FindControl<DataGrid>("CustomerListGrid")!;
             grid.SelectedItem = grid.ItemsSource!.Cast<object>().Single();
