@@ -648,7 +648,8 @@ namespace RalmeRo.TransControls.Chat
                     }
 
                     comboxPlatformbox.InvalidateVisual();
-                    comboxPlatformbox.SelectedIndex = selectIndex;
+                    // Before the view's DataContext is set the combo has no items yet; an index set then clears the bound account.
+                    if (comboxPlatformbox.Items.Count > 0) comboxPlatformbox.SelectedIndex = selectIndex;
                 }
             }
         }
