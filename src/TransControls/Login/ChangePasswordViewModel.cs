@@ -86,6 +86,9 @@ internal partial class ChangePasswordViewModel : ViewModelBase
 
         ApiResponse response = await new MemberApi().changePassword(user.curruser_uid, user.curruser_token, OldPassword, NewPassword);
         IsSuccess = response.success;
+        //记住密码时，记忆的密码随之更新
+        RemindLoginInfo remind = new Curruser().getRemindInfo();
+        if (response.success && remind.isremind) new Curruser().setRemindInfo(true, remind.username, NewPassword);
         Message = response.success ? "密码修改成功，下次登录请使用新密码!" : response.message;
     }
 

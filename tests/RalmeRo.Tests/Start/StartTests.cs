@@ -134,6 +134,7 @@ namespace RalmeRo.Tests.Start
                 ? new { success = true, message = "ok" }
                 : new { success = false, message = "原密码错误" });
             new Curruser().saveLoginUser(StartData.login("u1", DateTime.Now.AddDays(1)));
+            new Curruser().setRemindInfo(true, "demo", "demo123");
             var vm = new ChangePasswordViewModel(null) { OldPassword = "bad123", NewPassword = "newpass1", RepeatPassword = "newpass1" };
 
             await vm.ChangePasswordCommand.ExecuteAsync(null);
@@ -146,6 +147,7 @@ namespace RalmeRo.Tests.Start
             var (path, body) = api.Calls.Last();
             Assert.Equal("member/changepassword", path);
             Assert.Equal(("u1", "tok-u1", "newpass1"), ((string?)body["uid"], (string?)body["token"], (string?)body["newpassword"]));
+            Assert.Equal("newpass1", new Curruser().getRemindInfo().password);
         }
 
         [AvaloniaFact]
