@@ -48,7 +48,7 @@ namespace RalmeRo.Tests.Browser
         }
     }
 
-    // Loopback API answering script/getscript with the encoded text "script:<code>".
+    // Loopback API answering script/getscript with the encoded text "script of <code>" (as the models tests do: the script cache is shared).
     internal sealed class ScriptServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
@@ -65,7 +65,7 @@ namespace RalmeRo.Tests.Browser
                     HttpListenerContext ctx;
                     try { ctx = await _listener.GetContextAsync(); } catch { return; }
                     var req = JObject.Parse(new StreamReader(ctx.Request.InputStream).ReadToEnd());
-                    string body = ctx.Request.Url!.AbsolutePath == "/script/getscript" ? ScriptUtil.Encode("script:" + req["code"]) : "";
+                    string body = ctx.Request.Url!.AbsolutePath == "/script/getscript" ? ScriptUtil.Encode("script of " + req["code"]) : "";
                     ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body));
                     ctx.Response.Close();
                 }
@@ -138,7 +138,7 @@ namespace RalmeRo.Tests.Browser
             var core = host.CoreWebView2!;
             Assert.Equal("https://web.telegram.org/a/", core.Source);
             Assert.IsType<ChatCallbackFunc>(core.HostObjects[ChatWebview2Host.HOSTOBJECTNAME]);
-            Assert.Equal(new[] { "script:TeleGram_A" }, core.DocumentScripts.Values);
+            Assert.Equal(new[] { "script of TeleGram_A" }, core.DocumentScripts.Values);
             Assert.Equal(QiUtil.getViewUserPath(chatId), core.Environment.UserDataFolder);
             Assert.Equal("", core.Environment.Options.AdditionalBrowserArguments);
             host.Dispose();
