@@ -120,6 +120,14 @@ namespace RalmeRo.Tests.Views.Chat
         }
 
         [AvaloniaFact]
+        public async Task OpenedChat_KeepsItsSavedTranslationAccount()
+        {
+            var vm = chatVm((await groupWithChats(1)).getChatTabs().Single());
+            Assert.Equal("acc1", new ChatSetHelper().getChatSetInfo(vm.ChatId).info.chatset_accountid);
+            Assert.Equal("acc1", vm.getAccountId());
+        }
+
+        [AvaloniaFact]
         public async Task TabBadges_AreTotalledOnTheGroupMenuItem()
         {
             var groupVm = await groupWithChats(2);
