@@ -4,6 +4,7 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using RalmeRo.Models;
 using RalmeRo.Models.ChatSet;
+using RalmeRo.Models.ChatViewUtil;
 using RalmeRo.Models.Data;
 using RalmeRo.ViewModels;
 using RalmeRo.Tests.Models;
@@ -25,7 +26,9 @@ namespace RalmeRo.Tests.Views.Chat
     {
         private readonly SukiSideMenuItem _menuItem = new() { Header = new BadgeControl { Title = "分组_01" } };
 
-        public ChatViewsTests(ModelsFixture f) { f.Reset(); }
+        private readonly ModelsFixture _fixture;
+
+        public ChatViewsTests(ModelsFixture f) { _fixture = f; f.Reset(); }
 
         /// <summary>The first group's page, shown in a window, with the given number of WhatsApp chats added through the add dialog.</summary>
         private async Task<ChatGroupViewModel> groupWithChats(int num)
@@ -120,11 +123,14 @@ namespace RalmeRo.Tests.Views.Chat
         }
 
         [AvaloniaFact]
-        public async Task OpenedChat_KeepsItsSavedTranslationAccount()
+        public async Task OpenedChat_TranslatesThroughItsCallbackWithItsSavedAccount()
         {
             var vm = chatVm((await groupWithChats(1)).getChatTabs().Single());
-            Assert.Equal("acc1", new ChatSetHelper().getChatSetInfo(vm.ChatId).info.chatset_accountid);
-            Assert.Equal("acc1", vm.getAccountId());
+            string text = await new ChatCallbackFunc(vm.ChatId, vm).getTransMessage("good morning my friend", 2);
+
+            Assert.Equal($"<{vm.getTargetLang()}>good morning my friend", text);
+            var call = _fixture.Calls.Last(c => c.path == "trans/action").body;
+            Assert.Equal("acc1", (string?)call["accountId"]);
         }
 
         [AvaloniaFact]
