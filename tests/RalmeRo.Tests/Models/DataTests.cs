@@ -1,4 +1,3 @@
-using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using RalmeRo.Models;
@@ -67,26 +66,7 @@ namespace RalmeRo.Tests.Models
         [Fact]
         public void ExcelImportStopsAtFirstRowWithAnEmptyTextCell()
         {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
-            using (var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
-            {
-                var wb = doc.AddWorkbookPart();
-                wb.Workbook = new Workbook();
-                var strings = wb.AddNewPart<SharedStringTablePart>();
-                strings.SharedStringTable = new SharedStringTable();
-                var sheet = wb.AddNewPart<WorksheetPart>();
-                var data = new SheetData();
-                sheet.Worksheet = new Worksheet(data);
-                wb.Workbook.AppendChild(new Sheets()).AppendChild(new Sheet { Id = wb.GetIdOfPart(sheet), SheetId = 1, Name = "s" });
-                Cell cell(string? v)
-                {
-                    if (v == null) return new Cell();
-                    strings.SharedStringTable.AppendChild(new SharedStringItem(new Text(v)));
-                    return new Cell { DataType = CellValues.SharedString, CellValue = new CellValue(strings.SharedStringTable.Count() - 1) };
-                }
-                foreach (var (t, x) in new[] { ("标题", "内容"), ("问候", "您好"), ("空的", null), ("之后", "不导入") })
-                    data.AppendChild(new Row(cell(t), cell(x)));
-            }
+            string path = ModelsFixture.writeXlsx(("标题", "内容"), ("问候", "您好"), ("空的", null), ("之后", "不导入"));
 
             var helper = new FastMessageHelper();
             Assert.True(helper.loadExcel(path, Uid));

@@ -2,6 +2,9 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -62,6 +65,29 @@ namespace RalmeRo.Tests.Models
                 c.SaveChanges();
             }
             Calls.Clear();
+        }
+
+        /// <summary>An .xlsx of two text columns in a temp file; a null value leaves its cell empty.</summary>
+        public static string writeXlsx(params (string title, string? text)[] rows)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            using var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook);
+            var wb = doc.AddWorkbookPart();
+            wb.Workbook = new Workbook();
+            var strings = wb.AddNewPart<SharedStringTablePart>();
+            strings.SharedStringTable = new SharedStringTable();
+            var sheet = wb.AddNewPart<WorksheetPart>();
+            var data = new SheetData();
+            sheet.Worksheet = new Worksheet(data);
+            wb.Workbook.AppendChild(new Sheets()).AppendChild(new Sheet { Id = wb.GetIdOfPart(sheet), SheetId = 1, Name = "s" });
+            Cell cell(string? v)
+            {
+                if (v == null) return new Cell();
+                strings.SharedStringTable.AppendChild(new SharedStringItem(new Text(v)));
+                return new Cell { DataType = CellValues.SharedString, CellValue = new CellValue(strings.SharedStringTable.Count() - 1) };
+            }
+            foreach (var (title, text) in rows) data.AppendChild(new Row(cell(title), cell(text)));
+            return path;
         }
 
         public int CallCount(string path) => Calls.Count(c => c.path == path);

@@ -3,8 +3,6 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.EntityFrameworkCore;
 using RalmeRo.Models;
 using RalmeRo.Models.ChatSet;
@@ -95,24 +93,7 @@ namespace RalmeRo.Tests.Views.Other
         [AvaloniaFact]
         public void QuickRepliesAreImportedFromAnExcelFile()
         {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
-            using (var doc = SpreadsheetDocument.Create(path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
-            {
-                var wb = doc.AddWorkbookPart();
-                wb.Workbook = new Workbook();
-                var strings = wb.AddNewPart<SharedStringTablePart>();
-                strings.SharedStringTable = new SharedStringTable();
-                var sheet = wb.AddNewPart<WorksheetPart>();
-                var data = new SheetData();
-                sheet.Worksheet = new Worksheet(data);
-                wb.Workbook.AppendChild(new Sheets()).AppendChild(new Sheet { Id = wb.GetIdOfPart(sheet), SheetId = 1, Name = "s" });
-                foreach (var row in new[] { new[] { "标题", "内容" }, new[] { "早安", "Good morning" }, new[] { "晚安", "Good night" } })
-                    data.AppendChild(new Row(row.Select(v =>
-                    {
-                        strings.SharedStringTable.AppendChild(new SharedStringItem(new Text(v)));
-                        return new Cell { DataType = CellValues.SharedString, CellValue = new CellValue(strings.SharedStringTable.Count() - 1) };
-                    })));
-            }
+            string path = ModelsFixture.writeXlsx(("标题", "内容"), ("早安", "Good morning"), ("晚安", "Good night"));
 
             var vm = (FastSendListViewModel)show(new FastSendListView(_dialogs, _toasts)).DataContext!;
             vm.loadExcelEvent(path);
