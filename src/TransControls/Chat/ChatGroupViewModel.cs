@@ -93,6 +93,7 @@ public partial class ChatGroupViewModel : ViewModelBase
 
         foreach (var oldTab in getChatTabs().Where(t => !chatIds.Contains(t.Tag?.ToString() ?? string.Empty)).ToList())
         {
+            ((oldTab.Content as ChatView)?.ChatViewPanel.Child as Webview2Browser.ChatWebviewBrowser)?.closeBrowser();
             tabControl.Items.Remove(oldTab);
         }
 
