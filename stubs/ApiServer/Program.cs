@@ -146,6 +146,7 @@ static class Translator
     public static string sourceOf(string sourceLang, string text)
     {
         if (!string.IsNullOrEmpty(sourceLang) && sourceLang != "1000") return sourceLang;
+        if (text.Any(c => c >= '\u3040' && c <= '\u30ff')) return "ja"; // kana anywhere: Japanese, even when it opens with kanji
         foreach (char c in text)
         {
             if (c >= '\u3040' && c <= '\u30ff') return "ja";
