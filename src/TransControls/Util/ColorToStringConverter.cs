@@ -10,7 +10,7 @@ namespace RalmeRo.TransControls.Util
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value is Color color)
-                return color.ToString();  // ✅ 转换为字符串
+                return "#" + color.ToUInt32().ToString("x8");  // ✅ 转换为字符串（#aarrggbb，不用颜色名）
 
             // Anything that is not a Color shows as opaque white.
             return "#FFFFFFFF";  // 默认值

@@ -200,5 +200,15 @@ namespace RalmeRo.Tests.Views.Chat
             Assert.Equal(("Sales A", pubVm.GroupItems[1].Value), (saved.chatset_title, saved.chatset_groupid));
             Assert.Equal("Sales A", chatVm(tabs[0]).ChatTitle);
         }
+
+        [AvaloniaFact]
+        public async Task PubWindow_ColourIsReadableByTheChatPage()
+        {
+            var groupVm = await groupWithChats(1);
+            var vm = chatVm(groupVm.getChatTabs().First());
+            var pubVm = new ChatsetPubViewModel(null, vm.ChatId, vm, null) { SelfColor = Avalonia.Media.Color.Parse("#FF00008B") };
+            Assert.True(await pubVm.Save());
+            Assert.Equal("rgba(0, 0, 139, 1.00)", vm.getSelfLangColor());
+        }
     }
 }
