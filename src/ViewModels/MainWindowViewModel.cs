@@ -215,7 +215,7 @@ public partial class MainWindowViewModel : ViewModelBase
         IsReLogin = true;
         // 关闭各聊天的浏览器及其代理进程，新的主窗口会重新打开它们
         foreach (var chatTab in _groupVms.Values.SelectMany(t => t.getChatTabs()))
-            ((chatTab.Content as ChatView)?.ChatViewPanel.Child as RalmeRo.TransControls.Webview2Browser.ChatWebviewBrowser)?.closeBrowser();
+            ChatGroupViewModel.closeChatBrowser(chatTab);
         new LoginWindow().Show();
         // 在窗口自身的关闭处理之后执行，放行这次关闭
         _mainWindow.Closing += (_, e) => e.Cancel = false;

@@ -83,6 +83,14 @@ public partial class ChatGroupViewModel : ViewModelBase
     }
 
     /// <summary>
+    /// 关闭标签页中聊天的浏览器（及其代理进程）
+    /// </summary>
+    public static void closeChatBrowser(TabItem chatTab)
+    {
+        ((chatTab.Content as ChatView)?.ChatViewPanel.Child as Webview2Browser.ChatWebviewBrowser)?.closeBrowser();
+    }
+
+    /// <summary>
     /// 按库里的聊天建立标签页：已有的保留，新增的补上，已删除或移走的去掉
     /// </summary>
     public async Task BuildChatTabs()
@@ -93,7 +101,7 @@ public partial class ChatGroupViewModel : ViewModelBase
 
         foreach (var oldTab in getChatTabs().Where(t => !chatIds.Contains(t.Tag?.ToString() ?? string.Empty)).ToList())
         {
-            ((oldTab.Content as ChatView)?.ChatViewPanel.Child as Webview2Browser.ChatWebviewBrowser)?.closeBrowser();
+            closeChatBrowser(oldTab);
             tabControl.Items.Remove(oldTab);
         }
 
@@ -236,7 +244,7 @@ public partial class ChatGroupViewModel : ViewModelBase
             var chatTab = findChatTab(chatId);
             if (chatTab != null)
             {
-                ((chatTab.Content as ChatView)?.ChatViewPanel.Child as Webview2Browser.ChatWebviewBrowser)?.closeBrowser();
+                closeChatBrowser(chatTab);
                 getTabControl().Items.Remove(chatTab);
             }
             IsEmptyGroup = getTabControl().Items.Count == 0;
