@@ -18,7 +18,7 @@ namespace RalmeRo.Models.ChatSet
         }
 
         /// <summary>
-        /// 取得页面的语言设置；没有时返回空对象（accountid 为空）
+        /// 取得页面的语言设置；没有时返回聊天本身的设置（聊天也没有时 accountid 为空）
         /// </summary>
         public ChatPageLangInfo getInfo(string uid, string chatId, string pageId)
         {
@@ -35,6 +35,19 @@ namespace RalmeRo.Models.ChatSet
                         info.accountid = e.chatpage_accountid;
                         info.selflang = e.chatpage_selflang;
                         info.targetlang = e.chatpage_targetlang;
+                        return info;
+                    }
+                }
+                // 页面没有独立设置时，返回聊天本身的账号和语言
+                using (ChatsetContext ctx = new ChatsetContext())
+                {
+                    var c = long.TryParse(chatId, out long id) ? ctx.tbl_chatset.AsNoTracking().FirstOrDefault(t => t.chatset_id == id) : null;
+                    if (c != null)
+                    {
+                        info.platform = c.chatset_platform;
+                        info.accountid = c.chatset_accountid;
+                        info.selflang = c.chatset_selflang;
+                        info.targetlang = c.chatset_targetlang;
                     }
                 }
             }

@@ -4,6 +4,8 @@ using RalmeRo.Models;
 using RalmeRo.Models.Api.Platform;
 using RalmeRo.Models.ChatSet;
 using RalmeRo.Models.Comment;
+using RalmeRo.Models.Data.Context;
+using RalmeRo.Models.Data.Entity;
 using RalmeRo.Models.FastMessage;
 using RalmeRo.Models.Trans;
 using Xunit;
@@ -42,7 +44,12 @@ namespace RalmeRo.Tests.Models
             Assert.True(helper.saveChatPageInfo(info, true));
             var got = helper.getInfo(Uid, "1", "p1");
             Assert.Equal(("acc1", "zh", "ko"), (got.accountid, got.selflang, got.targetlang));
-            Assert.Equal("", helper.getInfo(Uid, "1", "p2").accountid);
+            using (var c = new ChatsetContext()) { c.tbl_chatset.Add(new ChatsetEntity { chatset_id = 1, chatset_uid = Uid, chatset_accountid = "acc2", chatset_selflang = "zh", chatset_targetlang = "en" }); c.SaveChanges(); }
+            foreach (var page in new[] { "p2", "" })
+            {
+                got = helper.getInfo(Uid, "1", page);
+                Assert.Equal(("acc2", "zh", "en"), (got.accountid, got.selflang, got.targetlang));
+            }
         }
 
         [Fact]
