@@ -1873,7 +1873,7 @@ namespace RalmeRo.Models.ChatSet
                  cntObj.list = list;
 
                  ChatSetApi chatSetApi = new ChatSetApi();
-                 chatSetApi.countChatSet(cntObj);
+                 await chatSetApi.countChatSet(cntObj);
 
             }
              catch (Exception ex)

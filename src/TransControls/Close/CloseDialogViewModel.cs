@@ -32,7 +32,8 @@ namespace RalmeRo.TransControls.Close
             App.getChatsetTaskService().Stop();
             _currWindow?.Close();
             // Environment.Exit ends the process right away, including any other windows and
-            // background threads.
+            // background threads, so the statistics post of the dialog's Closed is waited for first.
+            (_currWindow as CloseDialogWindow)?.CountTask?.Wait();
             Environment.Exit(0);
         }
 

@@ -19,14 +19,16 @@ public partial class CloseDialogWindow : SukiWindow
         Closed += OnClosed;
     }
     
+    /// <summary>关闭时提交的统计；退出程序前等它完成</summary>
+    internal Task? CountTask { get; private set; }
+
     private void OnClosed(object? sender, EventArgs e)
     {
-        // Runs on a thread-pool thread and is not awaited, so closing never waits for the
-        // statistics count and its exceptions go unobserved.
-        Task.Run(() =>
+        // Runs on a thread-pool thread; the exit (OkCommand) waits for it, a cancel does not.
+        CountTask = Task.Run(() =>
         {
             var helper = new ChatSetHelper();
-            helper.countChatset();
+            return helper.countChatset();
         });
         
         this.Close();
