@@ -1,23 +1,46 @@
 using System;
 using System.Collections;
 using Lingua;
+using Newtonsoft.Json;
 
 namespace RalmeRo.Models.Trans
 {
     /// <summary>
-    /// 语言识别（Lingua，低精度模式：载入快、内存小）：判断文本是否为给定语言
+    /// 语言识别（Lingua）：判断文本是否为给定语言。在会员可翻译的语言（已缓存的语言列表）中高精度识别；
+    /// 还没有缓存的语言列表时，在全部语言中低精度识别（载入快、内存小）
     /// </summary>
     internal class LangIdHelper
     {
         private static readonly Lazy<LanguageDetector> _detector =
             new Lazy<LanguageDetector>(() => LanguageDetectorBuilder.FromAllLanguages().WithLowAccuracyMode().Build());
 
+        private static readonly object _lock = new object();
+        private static LanguageDetector? _memberDetector;
+
+        private static LanguageDetector getDetector()
+        {
+            lock (_lock)
+            {
+                if (_memberDetector != null) return _memberDetector;
+                var codes = new HashSet<string>();
+                foreach (string file in Directory.GetFiles(QiUtil.getUserLangDir(), "lang_*.json"))
+                {
+                    var obj = JsonConvert.DeserializeObject<TransMemberPlatformLangObj>(File.ReadAllText(file));
+                    foreach (var item in obj?.result?.items ?? new()) codes.Add(item.code.Split('-', '_')[0].Trim().ToLower());
+                }
+                var langs = Enum.GetValues<Language>().Where(l => l != Language.Unknown && codes.Contains(l.IsoCode6391().ToString().ToLower())).ToArray();
+                // FromLanguages 需要至少两种语言
+                if (langs.Length < 2) return _detector.Value;
+                return _memberDetector = LanguageDetectorBuilder.FromLanguages(langs).Build();
+            }
+        }
+
         /// <summary>
         /// 识别文本的语言代码（ISO 639-1 小写），无法识别时为空
         /// </summary>
         public string getLangCode(string text)
         {
-            Language lang = _detector.Value.DetectLanguageOf(text);
+            Language lang = getDetector().DetectLanguageOf(text);
             if (lang == Language.Unknown) return string.Empty;
             return lang.IsoCode6391().ToString().ToLower();
         }

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
+using RalmeRo.Models.Api.Platform;
 using RalmeRo.Models.Data;
 using RalmeRo.Models.Data.Context;
 using RalmeRo.Models.Data.Entity;
@@ -72,6 +73,14 @@ namespace RalmeRo.Tests.Models
         {
             Assert.Equal("--", await _h.getQuareTiaget(info("Good morning, how are you doing today my friend?")));
             Assert.Equal(0, _f.CallCount("trans/action"));
+        }
+
+        [Fact]
+        public void LanguageCheckChoosesAmongTheMembersCachedLanguages()
+        {
+            new PlatformHelper().getMemberPlatformLangList(new GetMemberPlatformLangRequest { accountid = "acc1" });
+            var result = new LangIdHelper().validLang("en", "Hello, is the order shipped?");
+            Assert.Equal((1, "en"), ((int)result["result"]!, (string)result["langcode"]!));
         }
 
         [Fact]
