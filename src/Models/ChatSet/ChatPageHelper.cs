@@ -17,6 +17,13 @@ namespace RalmeRo.Models.ChatSet
             return _dbUtil ?? (_dbUtil = new DbUtil());
         }
 
+        private ChatSetHelper? _chatSetHelper;
+
+        private ChatSetHelper getChatSetHelper()
+        {
+            return _chatSetHelper ?? (_chatSetHelper = new ChatSetHelper());
+        }
+
         /// <summary>
         /// 取得页面的语言设置；没有时返回聊天本身的设置（聊天也没有时 accountid 为空）
         /// </summary>
@@ -39,16 +46,13 @@ namespace RalmeRo.Models.ChatSet
                     }
                 }
                 // 页面没有独立设置时，返回聊天本身的账号和语言
-                using (ChatsetContext ctx = new ChatsetContext())
+                var chat = getChatSetHelper().getChatSetInfo(chatId);
+                if (chat.success)
                 {
-                    var c = long.TryParse(chatId, out long id) ? ctx.tbl_chatset.AsNoTracking().FirstOrDefault(t => t.chatset_id == id) : null;
-                    if (c != null)
-                    {
-                        info.platform = c.chatset_platform;
-                        info.accountid = c.chatset_accountid;
-                        info.selflang = c.chatset_selflang;
-                        info.targetlang = c.chatset_targetlang;
-                    }
+                    info.platform = chat.info.chatset_platform;
+                    info.accountid = chat.info.chatset_accountid;
+                    info.selflang = chat.info.chatset_selflang;
+                    info.targetlang = chat.info.chatset_targetlang;
                 }
             }
             catch (Exception ex)

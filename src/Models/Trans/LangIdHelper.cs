@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Lingua;
-using Newtonsoft.Json;
 
 namespace RalmeRo.Models.Trans
 {
@@ -22,12 +21,8 @@ namespace RalmeRo.Models.Trans
             lock (_lock)
             {
                 if (_memberDetector != null) return _memberDetector;
-                var codes = new HashSet<string>();
-                foreach (string file in Directory.GetFiles(QiUtil.getUserLangDir(), "lang_*.json"))
-                {
-                    var obj = JsonConvert.DeserializeObject<TransMemberPlatformLangObj>(File.ReadAllText(file));
-                    foreach (var item in obj?.result?.items ?? new()) codes.Add(item.code.Split('-', '_')[0].Trim().ToLower());
-                }
+                var codes = LangListHelper.getCachedLists().SelectMany(list => list?.items ?? new())
+                    .Select(item => item.code.Split('-', '_')[0].Trim().ToLower()).ToHashSet();
                 var langs = Enum.GetValues<Language>().Where(l => l != Language.Unknown && codes.Contains(l.IsoCode6391().ToString().ToLower())).ToArray();
                 // FromLanguages 需要至少两种语言
                 if (langs.Length < 2) return _detector.Value;

@@ -28,6 +28,17 @@ namespace RalmeRo.Models.Trans
         }
 
         /// <summary>
+        /// PlatformHelper 已缓存的语言列表（Langs 目录的 lang_*.json）
+        /// </summary>
+        public static IEnumerable<GetMemberPlatformLangResponse?> getCachedLists()
+        {
+            foreach (string file in Directory.GetFiles(QiUtil.getUserLangDir(), "lang_*.json"))
+            {
+                yield return JsonConvert.DeserializeObject<TransMemberPlatformLangObj>(File.ReadAllText(file))?.result;
+            }
+        }
+
+        /// <summary>
         /// 先查已缓存的语言列表，没有则取一次缺省列表；都没有时返回代码本身
         /// </summary>
         public string getLangTxt(string code)
@@ -35,10 +46,9 @@ namespace RalmeRo.Models.Trans
             if (string.IsNullOrEmpty(code)) return string.Empty;
             try
             {
-                foreach (string file in Directory.GetFiles(QiUtil.getUserLangDir(), "lang_*.json"))
+                foreach (var list in getCachedLists())
                 {
-                    var obj = JsonConvert.DeserializeObject<TransMemberPlatformLangObj>(File.ReadAllText(file));
-                    string text = findText(obj?.result, code);
+                    string text = findText(list, code);
                     if (!string.IsNullOrEmpty(text)) return text;
                 }
 
