@@ -71,8 +71,9 @@ namespace RalmeRo.Models.Trans
                         {
                             // This value is the length of the tag, not its end position. For "x<a
                             // href=1>y", preindex is 1 and '>' is at 10, so the length is 10. If
-                            // no '>' follows, the result is negative and Substring throws.
+                            // no '>' follows, the rest stays as it is and the loop ends.
                             int endpreindex = newSourceText.IndexOf(">", preindex) - preindex + 1;
+                            if (endpreindex <= 0) { break; }
                             string spntext = newSourceText.Substring(preindex, endpreindex);
                             // Replace removes every identical copy of the tag in one pass.
                             newSourceText = newSourceText.Replace(spntext, "");
@@ -102,10 +103,6 @@ namespace RalmeRo.Models.Trans
             return result;
         }
 
-        /// <summary>
-        /// SaveChangesAsync is not awaited. The context is disposed by the using block while the
-        /// save may still be running.
-        /// </summary>
         private void saveChatLog(string userId, string chatId, string pageId, int chattype,  string sourceText, string targetText)
         {
             using (ChatLogContext ctx = new ChatLogContext())
@@ -123,13 +120,12 @@ namespace RalmeRo.Models.Trans
                 e.chatlog_createtime = DateTime.Now;
 
                 ctx.Add(e);
-                _=ctx.SaveChangesAsync();
+                ctx.SaveChanges();
             }
         }
 
         /// <summary>
-        /// All items are written in one SaveChangesAsync call on a shared context. As in
-        /// saveChatLog, the call is not awaited.
+        /// All items are written in one SaveChanges call on a shared context.
         /// </summary>
         private void saveChatLogItems(List<ChatLogItemObj> chatLogItems)
         {
@@ -151,7 +147,7 @@ namespace RalmeRo.Models.Trans
 
                     ctx.Add(e);
                 }
-                _ = ctx.SaveChangesAsync();
+                ctx.SaveChanges();
             }
         }
 
@@ -174,7 +170,7 @@ namespace RalmeRo.Models.Trans
                 e.chatcache_updatetime = DateTime.Now;
 
                 ctx.Add(e);
-                _= ctx.SaveChangesAsync();
+                ctx.SaveChanges();
             }
         }
 
@@ -199,7 +195,7 @@ namespace RalmeRo.Models.Trans
 
                     ctx.Add(e);
                 }
-                _= ctx.SaveChangesAsync();
+                ctx.SaveChanges();
             }
         }
 
@@ -481,15 +477,14 @@ namespace RalmeRo.Models.Trans
                             }
 
                             // Only items that need auto detection are translated one at a time
-                            // here. Note that the full sourceText, markup included, is sent, not
-                            // pureSourceText.
+                            // here, as plain text like getQuareTiaget.
                             if (isSourceAuto)
                             {
                                 TransClientRequest request = new TransClientRequest();
                                 request.platform = info.platform;
                                 request.userId = info.userid;
                                 request.accountId = info.accountid;
-                                request.sourceTxt = sourceText;
+                                request.sourceTxt = pureSourceText;
                                 request.targetLang = info.targetLang;
 
 
@@ -523,10 +518,10 @@ namespace RalmeRo.Models.Trans
 
                                     result.Add(responseItem);
 
-                                    // Sendtype 1 or 2 is stored in history reversed, with the
-                                    // translation as the source. Only 0 is stored in reading
-                                    // order.
-                                    if (int.Parse(item.sendtype) >= 1)
+                                    // Sendtype 2 is stored in history reversed, with the
+                                    // translation as the source, as in getQuareTiaget. 0 and 1
+                                    // are stored in reading order.
+                                    if (sendType == 2)
                                     {
                                         chatLogItems.Add(new ChatLogItemObj()
                                         {
@@ -561,6 +556,10 @@ namespace RalmeRo.Models.Trans
                                         targetText = targetText
                                     });
                                 }
+                                else
+                                {
+                                    result.Add(new BatchTransMessageResponseItem() { inx = item.inx, sourceText = sourceText, targetText = response.message });
+                                }
                             }
                             else
                             {
@@ -576,8 +575,8 @@ namespace RalmeRo.Models.Trans
                 }
 
 
-                // A failed batch response is dropped silently, so its items are missing from the
-                // result.
+                // A failed batch response answers the service message for each of its items, as
+                // getQuareTiaget does.
                 if (transItems.Count > 0)
                 {
                     TransClientBatchRequest batchRequest = new TransClientBatchRequest();
@@ -596,16 +595,17 @@ namespace RalmeRo.Models.Trans
 
                         foreach (BatchTransMessageResponseItem itemResult in batchResponse.targetTextList)
                         {
-                            // Every batch result is logged as type 1 and reversed, whatever each
-                            // item's sendtype was.
+                            // Each batch result is logged under its item's sendtype, reversed for
+                            // 2 only, like the items translated one by one.
+                            int sendType = int.Parse(transItems.First(t => t.inx == itemResult.inx).sendtype);
                             chatLogItems.Add(new ChatLogItemObj()
                             {
                                 userId = info.userid,
                                 chatId = info.chatid,
                                 pageId = info.pageid,
-                                chattype = 1,
-                                sourceText = itemResult.targetText,
-                                targetText = itemResult.sourceText
+                                chattype = sendType == 2 ? 1 : sendType,
+                                sourceText = sendType == 2 ? itemResult.targetText : itemResult.sourceText,
+                                targetText = sendType == 2 ? itemResult.sourceText : itemResult.targetText
                             });
 
                             chatCacheItems.Add(new ChatCacheItemObj()
@@ -619,6 +619,13 @@ namespace RalmeRo.Models.Trans
                             });
                         }
 
+                    }
+                    else
+                    {
+                        foreach (BatchTransMessageRequestItem item in transItems)
+                        {
+                            result.Add(new BatchTransMessageResponseItem() { inx = item.inx, sourceText = item.sourceText, targetText = batchResponse.message });
+                        }
                     }
                 }
 
@@ -647,7 +654,7 @@ namespace RalmeRo.Models.Trans
         /// <summary>
         /// Deletes the active user's cache rows. With isAll false, it deletes only rows updated
         /// more than memberset_trcachedays days ago. For example, with 7 days, a row updated 8 days
-        /// ago goes. The delete is started but not awaited while the context is being disposed.
+        /// ago goes.
         /// </summary>
         public void clearChatCache(bool isAll=false)
         {
@@ -661,7 +668,7 @@ namespace RalmeRo.Models.Trans
                 {
                     if (isAll)
                     {
-                        ctx.tbl_chatcache.Where(t => t.chatcache_uid == currUserId).ExecuteDeleteAsync();
+                        ctx.tbl_chatcache.Where(t => t.chatcache_uid == currUserId).ExecuteDelete();
                     }
                     else
                     {
@@ -670,7 +677,7 @@ namespace RalmeRo.Models.Trans
 
                         int trcacheDays = _memberSetInfo.memberset_trcachedays;
 
-                        ctx.tbl_chatcache.Where(t => t.chatcache_uid == currUserId && t.chatcache_updatetime < DateTime.Now.AddDays(trcacheDays * -1)).ExecuteDeleteAsync();
+                        ctx.tbl_chatcache.Where(t => t.chatcache_uid == currUserId && t.chatcache_updatetime < DateTime.Now.AddDays(trcacheDays * -1)).ExecuteDelete();
                     }
                 }
             }
@@ -692,7 +699,7 @@ namespace RalmeRo.Models.Trans
                 {
                     if (isAll)
                     {
-                        ctx.tbl_chatlog.Where(t => t.chatlog_uid == currUserId).ExecuteDeleteAsync();
+                        ctx.tbl_chatlog.Where(t => t.chatlog_uid == currUserId).ExecuteDelete();
                     }
                     else
                     {
@@ -701,7 +708,7 @@ namespace RalmeRo.Models.Trans
 
                         int cacheDays = _memberSetInfo.memberset_cachedays;
 
-                        ctx.tbl_chatlog.Where(t => t.chatlog_uid == currUserId && t.chatlog_createtime < DateTime.Now.AddDays(cacheDays * -1)).ExecuteDeleteAsync();
+                        ctx.tbl_chatlog.Where(t => t.chatlog_uid == currUserId && t.chatlog_createtime < DateTime.Now.AddDays(cacheDays * -1)).ExecuteDelete();
                     }
                 }
             }
