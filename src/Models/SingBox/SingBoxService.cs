@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Web;
 using RalmeRo.Models;
 
 namespace RalmeRo.Models.SingBox
@@ -85,6 +86,10 @@ namespace RalmeRo.Models.SingBox
                 port = 443;
             }
 
+            // 用户名与密码按 JSON 字符串转义，引号或反斜杠不破坏配置
+            user = HttpUtility.JavaScriptStringEncode(user);
+            pass = HttpUtility.JavaScriptStringEncode(pass);
+
             // 将 Quaretia 的常见协议字符串映射到 sing-box 底层的关键字
             string singBoxType = proxyType.ToLower().Contains("socks") ? "socks" : "http";
 
@@ -107,8 +112,7 @@ namespace RalmeRo.Models.SingBox
             // including unknown ones, is treated as HTTP.
             if (singBoxType == "socks")
             {
-                // Values are pasted into JSON unescaped, so a quote or backslash in host, user or
-                // pass yields invalid config.
+                // The host is pasted into JSON unescaped; user and pass are escaped above.
                 outboundConfig = $@"{{
                         ""type"": ""socks"",
                         ""tag"": ""{ _sbProxyOutTag }"",
@@ -168,6 +172,9 @@ namespace RalmeRo.Models.SingBox
                     ],
                     ""default_domain_resolver"": ""remote_dns"",
                     ""final"": ""{_sbProxyOutTag}""
+                }},
+                ""experimental"": {{
+                    ""cache_file"": {{ ""enabled"": true, ""path"": ""{cacheFile}"" }}
                 }}
             }}";
 
@@ -244,7 +251,7 @@ namespace RalmeRo.Models.SingBox
                 {
                     // Kills every process named sing-box on the machine, not only ones this app
                     // started; failures per process are ignored.
-                    try { p.Kill(); p.WaitForExit(2000); p.Dispose(); } catch (Exception) { }
+                    try { p.Kill(); p.WaitForExit(2000); } catch (Exception) { } finally { p.Dispose(); }
                 }
 
                 // 删除配置目录下的残留配置文件

@@ -9,6 +9,7 @@ using RalmeRo.Models.Api.Script;
 using RalmeRo.Models.ChatViewUtil;
 using RalmeRo.Models.Data.Context;
 using RalmeRo.Models.Data.Entity;
+using RalmeRo.Models.SingBox;
 using RalmeRo.TransControls.Chat;
 using RalmeRo.TransControls.Webview2Browser;
 using Xunit;
@@ -186,6 +187,14 @@ namespace RalmeRo.Tests.Browser
             host.Dispose();
             Assert.False(QiUtil.IsPortListening(port));
             web.Close();
+        }
+
+        [Fact]
+        public void SingBoxConfig_KeepsAQuoteAndABackslashInProxyCredentials()
+        {
+            BrowserData.addChat(c => { });
+            var outbound = JObject.Parse(File.ReadAllText(SingBoxService.CreateConfig("42", "socks5", "127.0.0.1", "1080", "us\"er", "pa\\ss", 1234)))["outbounds"]![0]!;
+            Assert.Equal(("us\"er", "pa\\ss"), ((string)outbound["username"]!, (string)outbound["password"]!));
         }
     }
 }
