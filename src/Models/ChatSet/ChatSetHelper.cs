@@ -203,8 +203,13 @@ namespace RalmeRo.Models.ChatSet
                                 baseObj.chatset_proxypassword = addInfo.ProxyPassword;
                             }
                             // chatset_id is never set on baseObj, so saveChatSetBaseInfo takes its
-                            // insert branch.
-                            saveChatSetBaseInfo(baseObj);
+                            // insert branch; a failed insert fails the whole call.
+                            var saveRes = saveChatSetBaseInfo(baseObj);
+                            if (!saveRes.success)
+                            {
+                                isOK = false;
+                                retMsg1 = saveRes.message;
+                            }
                         }
 
                     }
@@ -298,17 +303,17 @@ namespace RalmeRo.Models.ChatSet
                     upObj.chatset_accountid = accountId;
                     dbContext.Update(upObj);
 
-                    // Try to save changes asynchronously, retrying once if the database is locked.
+                    // Save before the context is disposed, retrying once if the database is locked.
                     try
                     {
-                        dbContext.SaveChangesAsync();
+                        dbContext.SaveChanges();
                     }
                     catch (DbUpdateException ex) when (ex.InnerException is SQLiteException sqliteEx && sqliteEx.ErrorCode == 6)
                     {
                         // Handle the locked database issue.
                         Console.WriteLine("Database is locked. Retrying...");
                         System.Threading.Thread.Sleep(1000); // Wait and retry
-                        dbContext.SaveChangesAsync();
+                        dbContext.SaveChanges();
                     }
                 }
             }
@@ -649,7 +654,7 @@ namespace RalmeRo.Models.ChatSet
                     {
                         model.chatset_title = chatTitle;
                         dbContext.Update(model);
-                        dbContext.SaveChangesAsync();
+                        dbContext.SaveChanges();
                         rtn = true;
                     }                 
                 }
@@ -1108,7 +1113,7 @@ namespace RalmeRo.Models.ChatSet
                 {
                     int maxInx =dbContext.tbl_chatgroup.Where(
                         t=>t.chatgroup_uid== userId
-                        ).Count();
+                        ).Max(t => (int?)t.chatgroup_inx) ?? 0;
 
                     int indexCnt = maxInx + 1;
 
