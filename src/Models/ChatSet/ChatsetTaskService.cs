@@ -17,7 +17,7 @@ namespace RalmeRo.Models.ChatSet
             if (_isRunning) return;
             _isRunning = true;
 
-            _cts = new CancellationTokenSource();
+            var cts = _cts = new CancellationTokenSource();
 
             _ = Task.Run(async () =>
             {
@@ -25,7 +25,7 @@ namespace RalmeRo.Models.ChatSet
                 {
                     // 核心循环：WaitForNextTickAsync 会在到达下一个间隔时自动返回 true
                     // 如果被取消（cts.Cancel），则返回 false 从而退出循环
-                    while (await _timer.WaitForNextTickAsync(_cts.Token))
+                    while (await _timer.WaitForNextTickAsync(cts.Token))
                     {
                         await ExecuteStatisticAndSubmitAsync();
                     }
@@ -41,7 +41,8 @@ namespace RalmeRo.Models.ChatSet
                 }
                 finally
                 {
-                    _isRunning = false;
+                    // A loop stopped and already replaced by a new start leaves the flag to the new loop.
+                    if (_cts == cts) _isRunning = false;
                 }
             }, _cts.Token);
         }
@@ -66,6 +67,7 @@ namespace RalmeRo.Models.ChatSet
         public void Stop ()
         {
             _cts?.Cancel();
+            _isRunning = false;
         }
 
         public void Dispose()
