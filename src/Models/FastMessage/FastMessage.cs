@@ -160,7 +160,7 @@ namespace RalmeRo.Models.FastMessage
                 if (totalPage <= 0) totalPage = 1;
 
                 //实施查询操作
-                var items = queryer.OrderBy(t => t.message_code).OrderByDescending(t => t.message_id)
+                var items = queryer.OrderBy(t => t.message_code).ThenByDescending(t => t.message_id)
                     .Skip(skipno).Take(pagesize).ToList();
                 List<FastMessageItemInfo> objItems = new List<FastMessageItemInfo>();
                 foreach (var item in items)
@@ -273,10 +273,9 @@ namespace RalmeRo.Models.FastMessage
                                 string cellValue = cell.CellValue.Text.Trim();
 
                                 //数据来自 字符串列表中的数据
-                                if (cell.DataType != null)
+                                if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
                                 {
-                                    // A cell with any DataType set is read as a shared-string
-                                    // index.
+                                    // Only a shared-string cell holds an index into the table.
                                     cellValue = sstrPart.SharedStringTable.ElementAt(Convert.ToInt32(cell.CellValue.Text)).FirstChild.InnerText.Trim();
                                 }
 
