@@ -192,9 +192,9 @@ namespace RalmeRo.Models
             }
             catch (Exception ex)
             {
-                // A failure does not throw: the exception message comes back in place of the
-                // script text.
-                return ex.Message;
+                // A failure does not throw: an empty text, which callers skip as no script.
+                QiLog.error(ex, "getScriptTxt(" + chatType + "," + chatVer + ") error!");
+                return string.Empty;
             }
 
         }

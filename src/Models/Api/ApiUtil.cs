@@ -18,7 +18,7 @@ namespace RalmeRo.Models.Api
             catch (Exception ex)
             {
                 QiLog.error(ex, "getScript(" + code + ") Error!");
-                return ex.Message;
+                return string.Empty;
             }
         }
     }

@@ -53,7 +53,7 @@ namespace RalmeRo.Models.Api.Script
             }
             catch (Exception ex)
             {
-                _ = ex.Message;
+                QiLog.error(ex, "getScriptText(" + code + ") error!");
                 return string.Empty;
             }
         }
@@ -76,7 +76,7 @@ namespace RalmeRo.Models.Api.Script
             }
             catch (Exception ex)
             {
-                _ = ex.Message;
+                QiLog.error(ex, "getScriptText2(" + code + ") error!");
                 return string.Empty;
             }
         }
