@@ -176,10 +176,9 @@ internal sealed class HttpProxySessionV2
 
             total += ret;
 
-            // 检查是否找到 \r\n\r\n
-            if (total >= 4 &&
-                buffer[total - 4] == 13 && buffer[total - 3] == 10 &&
-                buffer[total - 2] == 13 && buffer[total - 1] == 10)
+            // 检查是否找到 \r\n\r\n; a body that arrived in the same receive stays in the
+            // buffer behind it and is forwarded with the header.
+            if (buffer.AsSpan(0, total).IndexOf("\r\n\r\n"u8) >= 0)
                 break;
         }
 

@@ -47,6 +47,29 @@ namespace RalmeRo.Tests.Browser
             }
             return "42";
         }
+
+        // Loopback web server answering "<name> <path> <body>".
+        public static HttpListener webServer(string name, out int port)
+        {
+            var web = new HttpListener();
+            port = freePort();
+            web.Prefixes.Add($"http://127.0.0.1:{port}/");
+            web.Start();
+            Task.Run(async () =>
+            {
+                while (web.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await web.GetContextAsync(); } catch { return; }
+                    string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    var answer = Encoding.UTF8.GetBytes($"{name} {ctx.Request.Url!.AbsolutePath} {body}".Trim());
+                    ctx.Response.ContentLength64 = answer.Length;
+                    ctx.Response.OutputStream.Write(answer);
+                    ctx.Response.Close();
+                }
+            });
+            return web;
+        }
     }
 
     // Loopback API answering script/getscript with the encoded text "script of <code>" (as the models tests do: the script cache is shared).
@@ -195,6 +218,25 @@ namespace RalmeRo.Tests.Browser
             BrowserData.addChat(c => { });
             var outbound = JObject.Parse(File.ReadAllText(SingBoxService.CreateConfig("42", "socks5", "127.0.0.1", "1080", "us\"er", "pa\\ss", 1234)))["outbounds"]![0]!;
             Assert.Equal(("us\"er", "pa\\ss"), ((string)outbound["username"]!, (string)outbound["password"]!));
+        }
+
+        [Fact]
+        public void HttpProxy_PostWithHeaderAndBodyInOneSend_IsAnswered()
+        {
+            using var socks = new Socks5Server();
+            using var proxy = new HttpToSocks5ProxyServerV2(IPAddress.Loopback, new Socks5Config("127.0.0.1", socks.Port, "u", "p"));
+            proxy.Start();
+            using var web = BrowserData.webServer("a", out int webPort);
+            using var c = new TcpClient("127.0.0.1", proxy.ActualLocalPort) { ReceiveTimeout = 5000 };
+            c.Client.Send(Encoding.ASCII.GetBytes($"POST http://127.0.0.1:{webPort}/p HTTP/1.1\r\nHost: 127.0.0.1:{webPort}\r\nContent-Length: 4\r\n\r\nbody"));
+            string got = "";
+            var buf = new byte[4096];
+            while (!got.EndsWith("a /p body"))
+            {
+                int n = c.GetStream().Read(buf);
+                Assert.True(n > 0, got);
+                got += Encoding.ASCII.GetString(buf, 0, n);
+            }
         }
     }
 }
