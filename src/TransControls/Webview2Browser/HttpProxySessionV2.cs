@@ -130,8 +130,13 @@ internal sealed class HttpProxySessionV2
             }
             else
             {
-                // 普通 HTTP：首包转发
-                _remote.Send(buf, 0, headerLen, SocketFlags.None);
+                // 普通 HTTP：首包转发, with "Connection: close" after the request line so the server
+                // ends the connection after its answer and the browser sends its next request (perhaps
+                // for another host) on a new session, which parses it.
+                int lineEnd = headerStr.IndexOf("\r\n") + 2;
+                _remote.Send(buf, 0, lineEnd, SocketFlags.None);
+                _remote.Send(Encoding.ASCII.GetBytes("Connection: close\r\n"));
+                _remote.Send(buf, lineEnd, headerLen - lineEnd, SocketFlags.None);
                 ArrayPool<byte>.Shared.Return(buf);
             }
 

@@ -238,5 +238,18 @@ namespace RalmeRo.Tests.Browser
                 got += Encoding.ASCII.GetString(buf, 0, n);
             }
         }
+
+        [Fact]
+        public async Task HttpProxy_KeepAliveRequestToAnotherHost_ReachesThatHost()
+        {
+            using var socks = new Socks5Server();
+            using var proxy = new HttpToSocks5ProxyServerV2(IPAddress.Loopback, new Socks5Config("127.0.0.1", socks.Port, "u", "p"));
+            proxy.Start();
+            using var a = BrowserData.webServer("a", out int portA);
+            using var b = BrowserData.webServer("b", out int portB);
+            using var http = new HttpClient(new HttpClientHandler { Proxy = new WebProxy($"http://127.0.0.1:{proxy.ActualLocalPort}"), UseProxy = true });
+            Assert.Equal("a /1", await http.GetStringAsync($"http://127.0.0.1:{portA}/1"));
+            Assert.Equal("b /2", await http.GetStringAsync($"http://127.0.0.1:{portB}/2"));
+        }
     }
 }
