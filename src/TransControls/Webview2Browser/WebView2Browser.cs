@@ -48,10 +48,6 @@ namespace RalmeRo.TransControls.Webview2Browser
             {
                 using var ignoreCancel = new CancellationTokenSource();
                 var combined = CancellationTokenSource.CreateLinkedTokenSource(ignoreCancel.Token, linkedToken);
-                // The combined token is cancelled 120 ms after this point, so the DNS lookup, TCP
-                // connect and greeting must finish within that window or the call fails as
-                // "retryable: canceled".
-                _ = Task.Delay(120).ContinueWith(_ => ignoreCancel.Cancel());
 
                 // Only the first resolved address is tried; an empty result makes addrs[0] throw,
                 // which lands in the general exception branch.

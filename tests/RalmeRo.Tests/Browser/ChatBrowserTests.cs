@@ -251,5 +251,23 @@ namespace RalmeRo.Tests.Browser
             Assert.Equal("a /1", await http.GetStringAsync($"http://127.0.0.1:{portA}/1"));
             Assert.Equal("b /2", await http.GetStringAsync($"http://127.0.0.1:{portB}/2"));
         }
+
+        [Fact]
+        public async Task Socks5Connect_GreetingAnsweredAfter300ms_Connects()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            _ = Task.Run(async () =>
+            {
+                using var c = await l.AcceptTcpClientAsync();
+                await Task.Delay(300);
+                await c.GetStream().WriteAsync(new byte[] { 5, 0 });
+            });
+            var r = await Socks5Connector.ConnectAsync("127.0.0.1", ((IPEndPoint)l.LocalEndpoint).Port, "", "", "example.test", 80,
+                TimeSpan.FromSeconds(5), CancellationToken.None);
+            Assert.True(r.Success, r.Error);
+            r.Socket.Close();
+            l.Stop();
+        }
     }
 }
