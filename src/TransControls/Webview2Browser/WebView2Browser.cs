@@ -47,7 +47,7 @@ namespace RalmeRo.TransControls.Webview2Browser
             try
             {
                 using var ignoreCancel = new CancellationTokenSource();
-                var combined = CancellationTokenSource.CreateLinkedTokenSource(ignoreCancel.Token, linkedToken);
+                using var combined = CancellationTokenSource.CreateLinkedTokenSource(ignoreCancel.Token, linkedToken);
 
                 // Only the first resolved address is tried; an empty result makes addrs[0] throw,
                 // which lands in the general exception branch.
