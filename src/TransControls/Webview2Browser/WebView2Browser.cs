@@ -43,6 +43,8 @@ namespace RalmeRo.TransControls.Webview2Browser
                 timeoutCts.CancelAfter(overallTimeout.Value);
             }
             var linkedToken = timeoutCts?.Token ?? cancellationToken;
+            Socket? socket = null;
+            bool ok = false;
 
             try
             {
@@ -54,13 +56,13 @@ namespace RalmeRo.TransControls.Webview2Browser
                 var addrs = await Dns.GetHostAddressesAsync(socksHost);
                 var endPoint = new IPEndPoint(addrs[0], socksPort);
 
-                var socket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp)
+                socket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp)
                 {
                     NoDelay = true
                 };
 
-                // A socket left behind by a failed or cancelled step is not closed on the failure
-                // paths below.
+                // A failed or cancelled step below leaves the socket to the finally block, which
+                // closes it.
                 await socket.ConnectAsync(endPoint, combined.Token).ConfigureAwait(false);
 
                 // 发送客户端问候
@@ -78,6 +80,7 @@ namespace RalmeRo.TransControls.Webview2Browser
                 if (recvBuf[1] == 0xFF)
                     return Socks5ConnectResult.Fail("SOCKS5 no acceptable auth methods.");
 
+                ok = true;
                 return Socks5ConnectResult.Ok(socket);
             }
             catch (OperationCanceledException)
@@ -96,6 +99,7 @@ namespace RalmeRo.TransControls.Webview2Browser
             }
             finally
             {
+                if (!ok) socket?.Close();
                 timeoutCts?.Dispose();
             }
         }
