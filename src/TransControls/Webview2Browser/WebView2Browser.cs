@@ -167,67 +167,70 @@ namespace RalmeRo.TransControls.Webview2Browser
                     throw new TimeoutException("SOCKS5 TCP 连接超时");
                 }
                 socket.EndConnect(ar);
-            }
-            catch
-            {
-                try { socket.Close(); } catch { }
-                throw;
-            }
 
-            socket.ReceiveTimeout = connectTimeoutMs;
-            socket.SendTimeout = connectTimeoutMs;
+                socket.ReceiveTimeout = connectTimeoutMs;
+                socket.SendTimeout = connectTimeoutMs;
 
-            byte[] clientHello;
-            if (!string.IsNullOrEmpty(cfg.User))
-                clientHello = new byte[] { 0x05, 0x01, 0x02 };
-            else
-                clientHello = new byte[] { 0x05, 0x01, 0x00 };
+                byte[] clientHello;
+                if (!string.IsNullOrEmpty(cfg.User))
+                    clientHello = new byte[] { 0x05, 0x01, 0x02 };
+                else
+                    clientHello = new byte[] { 0x05, 0x01, 0x00 };
 
-            socket.Send(clientHello);
+                socket.Send(clientHello);
 
-            var handshakeReply = new byte[2];
-            if (!RecvExact(socket, handshakeReply, 0, 2))
-                throw new Exception("SOCKS5 握手失败：回复太短");
-            if (handshakeReply[0] != 0x05) throw new Exception($"SOCKS5 握手失败：版本号错误 {handshakeReply[0]}");
-            if (handshakeReply[1] == 0xFF) throw new Exception("SOCKS5 握手失败：无可接受的认证方式");
+                var handshakeReply = new byte[2];
+                if (!RecvExact(socket, handshakeReply, 0, 2))
+                    throw new Exception("SOCKS5 握手失败：回复太短");
+                if (handshakeReply[0] != 0x05) throw new Exception($"SOCKS5 握手失败：版本号错误 {handshakeReply[0]}");
+                if (handshakeReply[1] == 0xFF) throw new Exception("SOCKS5 握手失败：无可接受的认证方式");
 
-            // Method 0x02 is only answered with credentials when the proxy selects it; if it picks
-            // 0x00 the auth step is skipped even though a user was set.
-            if (handshakeReply[1] == 0x02)
-            {
-                var userBytes = Encoding.ASCII.GetBytes(cfg.User);
-                var passBytes = Encoding.ASCII.GetBytes(cfg.Pass);
-                // Username and password each carry a one-byte length prefix, so neither may exceed
-                // 255 bytes.
-                if (userBytes.Length > 255 || passBytes.Length > 255) throw new Exception("SOCKS5 认证失败：用户名或密码过长");
-                // Layout: version 0x01, user length, user, pass length, pass. For user "ab" and
-                // pass "xyz" this is 3 + 2 + 3 = 8 bytes.
-                var auth = new byte[3 + userBytes.Length + passBytes.Length];
-                auth[0] = 0x01;
-                auth[1] = (byte)userBytes.Length;
-                Buffer.BlockCopy(userBytes, 0, auth, 2, userBytes.Length);
-                auth[2 + userBytes.Length] = (byte)passBytes.Length;
-                Buffer.BlockCopy(passBytes, 0, auth, 3 + userBytes.Length, passBytes.Length);
-
-                socket.Send(auth);
-                var authReply = new byte[2];
-                if (!RecvExact(socket, authReply, 0, 2)) throw new Exception("SOCKS5 认证失败：回复太短");
-                if (authReply[1] != 0x00) throw new Exception($"SOCKS5 认证失败：code={authReply[1]}");
-            }
-
-            byte atyp;
-            byte[] addrField;
-            // IPv4 and IPv6 literals are sent as raw address bytes (4 or 16); anything else is
-            // sent as a length-prefixed ASCII domain name.
-            if (IPAddress.TryParse(destHost, out var ip))
-            {
-                if (ip.AddressFamily == AddressFamily.InterNetwork)
+                // Method 0x02 is only answered with credentials when the proxy selects it; if it picks
+                // 0x00 the auth step is skipped even though a user was set.
+                if (handshakeReply[1] == 0x02)
                 {
-                    atyp = 0x01; addrField = ip.GetAddressBytes();
+                    var userBytes = Encoding.ASCII.GetBytes(cfg.User);
+                    var passBytes = Encoding.ASCII.GetBytes(cfg.Pass);
+                    // Username and password each carry a one-byte length prefix, so neither may exceed
+                    // 255 bytes.
+                    if (userBytes.Length > 255 || passBytes.Length > 255) throw new Exception("SOCKS5 认证失败：用户名或密码过长");
+                    // Layout: version 0x01, user length, user, pass length, pass. For user "ab" and
+                    // pass "xyz" this is 3 + 2 + 3 = 8 bytes.
+                    var auth = new byte[3 + userBytes.Length + passBytes.Length];
+                    auth[0] = 0x01;
+                    auth[1] = (byte)userBytes.Length;
+                    Buffer.BlockCopy(userBytes, 0, auth, 2, userBytes.Length);
+                    auth[2 + userBytes.Length] = (byte)passBytes.Length;
+                    Buffer.BlockCopy(passBytes, 0, auth, 3 + userBytes.Length, passBytes.Length);
+
+                    socket.Send(auth);
+                    var authReply = new byte[2];
+                    if (!RecvExact(socket, authReply, 0, 2)) throw new Exception("SOCKS5 认证失败：回复太短");
+                    if (authReply[1] != 0x00) throw new Exception($"SOCKS5 认证失败：code={authReply[1]}");
                 }
-                else if (ip.AddressFamily == AddressFamily.InterNetworkV6)
+
+                byte atyp;
+                byte[] addrField;
+                // IPv4 and IPv6 literals are sent as raw address bytes (4 or 16); anything else is
+                // sent as a length-prefixed ASCII domain name.
+                if (IPAddress.TryParse(destHost, out var ip))
                 {
-                    atyp = 0x04; addrField = ip.GetAddressBytes();
+                    if (ip.AddressFamily == AddressFamily.InterNetwork)
+                    {
+                        atyp = 0x01; addrField = ip.GetAddressBytes();
+                    }
+                    else if (ip.AddressFamily == AddressFamily.InterNetworkV6)
+                    {
+                        atyp = 0x04; addrField = ip.GetAddressBytes();
+                    }
+                    else
+                    {
+                        var domainBytes = Encoding.ASCII.GetBytes(destHost);
+                        atyp = 0x03;
+                        addrField = new byte[1 + domainBytes.Length];
+                        addrField[0] = (byte)domainBytes.Length;
+                        Buffer.BlockCopy(domainBytes, 0, addrField, 1, domainBytes.Length);
+                    }
                 }
                 else
                 {
@@ -237,58 +240,56 @@ namespace RalmeRo.TransControls.Webview2Browser
                     addrField[0] = (byte)domainBytes.Length;
                     Buffer.BlockCopy(domainBytes, 0, addrField, 1, domainBytes.Length);
                 }
+
+                // Port is written big-endian: 8080 becomes 0x1F, 0x90.
+                var portBytes = new byte[] { (byte)((destPort >> 8) & 0xFF), (byte)(destPort & 0xFF) };
+                // Request is VER, CMD, RSV, ATYP, address, port; for an IPv4 target that is 4 + 4 + 2
+                // = 10 bytes.
+                var req = new byte[4 + addrField.Length + 2];
+                req[0] = 0x05;
+                req[1] = 0x01;
+                req[2] = 0x00;
+                req[3] = atyp;
+                Buffer.BlockCopy(addrField, 0, req, 4, addrField.Length);
+                Buffer.BlockCopy(portBytes, 0, req, 4 + addrField.Length, 2);
+
+                socket.Send(req);
+
+                var connReply = new byte[4];
+                if (!RecvExact(socket, connReply, 0, 4)) throw new Exception("SOCKS5 回复太短（header）");
+                if (connReply[0] != 0x05) throw new Exception($"SOCKS5 回复版本错误: {connReply[0]}");
+                byte rep = connReply[1];
+                if (rep != 0x00) throw new Exception($"SOCKS5 连接失败，rep={rep}");
+
+                // The bound address in the reply is variable length and must be read fully so that no
+                // reply bytes remain in the stream ahead of tunnelled data.
+                byte aType = connReply[3];
+                int boundLen;
+                switch (aType)
+                {
+                    case 0x01: boundLen = 4; break;
+                    case 0x04: boundLen = 16; break;
+                    case 0x03:
+                        var lenBuf = new byte[1];
+                        if (!RecvExact(socket, lenBuf, 0, 1)) throw new Exception("SOCKS5 域名长度回复太短");
+                        boundLen = lenBuf[0];
+                        break;
+                    default:
+                        throw new Exception($"SOCKS5 回复 ATYP 无效: {aType}");
+                }
+
+                // Bound address plus the two-byte port, read and discarded.
+                var boundRest = new byte[boundLen + 2];
+                if (!RecvExact(socket, boundRest, 0, boundRest.Length)) throw new Exception("SOCKS5 回复 BND 地址/端口太短");
+
+                return socket;
             }
-            else
+            catch
             {
-                var domainBytes = Encoding.ASCII.GetBytes(destHost);
-                atyp = 0x03;
-                addrField = new byte[1 + domainBytes.Length];
-                addrField[0] = (byte)domainBytes.Length;
-                Buffer.BlockCopy(domainBytes, 0, addrField, 1, domainBytes.Length);
+                // A failed connect, greeting, authentication or CONNECT closes the socket.
+                try { socket.Close(); } catch { }
+                throw;
             }
-
-            // Port is written big-endian: 8080 becomes 0x1F, 0x90.
-            var portBytes = new byte[] { (byte)((destPort >> 8) & 0xFF), (byte)(destPort & 0xFF) };
-            // Request is VER, CMD, RSV, ATYP, address, port; for an IPv4 target that is 4 + 4 + 2
-            // = 10 bytes.
-            var req = new byte[4 + addrField.Length + 2];
-            req[0] = 0x05;
-            req[1] = 0x01;
-            req[2] = 0x00;
-            req[3] = atyp;
-            Buffer.BlockCopy(addrField, 0, req, 4, addrField.Length);
-            Buffer.BlockCopy(portBytes, 0, req, 4 + addrField.Length, 2);
-
-            socket.Send(req);
-
-            var connReply = new byte[4];
-            if (!RecvExact(socket, connReply, 0, 4)) throw new Exception("SOCKS5 回复太短（header）");
-            if (connReply[0] != 0x05) throw new Exception($"SOCKS5 回复版本错误: {connReply[0]}");
-            byte rep = connReply[1];
-            if (rep != 0x00) throw new Exception($"SOCKS5 连接失败，rep={rep}");
-
-            // The bound address in the reply is variable length and must be read fully so that no
-            // reply bytes remain in the stream ahead of tunnelled data.
-            byte aType = connReply[3];
-            int boundLen;
-            switch (aType)
-            {
-                case 0x01: boundLen = 4; break;
-                case 0x04: boundLen = 16; break;
-                case 0x03:
-                    var lenBuf = new byte[1];
-                    if (!RecvExact(socket, lenBuf, 0, 1)) throw new Exception("SOCKS5 域名长度回复太短");
-                    boundLen = lenBuf[0];
-                    break;
-                default:
-                    throw new Exception($"SOCKS5 回复 ATYP 无效: {aType}");
-            }
-
-            // Bound address plus the two-byte port, read and discarded.
-            var boundRest = new byte[boundLen + 2];
-            if (!RecvExact(socket, boundRest, 0, boundRest.Length)) throw new Exception("SOCKS5 回复 BND 地址/端口太短");
-
-            return socket;
         }
 
         private static bool RecvExact(Socket socket, byte[] buf, int offset, int needed)
