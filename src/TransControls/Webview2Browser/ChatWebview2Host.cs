@@ -189,7 +189,7 @@ namespace RalmeRo.TransControls.Webview2Browser
         {
             if (_coreWebView2 != null)
             {
-                _viewBrowser.setAddressTextboxUrl(_coreWebView2.Source.ToString().ToLower());
+                _viewBrowser.setAddressTextboxUrl(_coreWebView2.Source.ToString());
             }
         }
 

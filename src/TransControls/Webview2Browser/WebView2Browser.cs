@@ -378,7 +378,7 @@ namespace RalmeRo.TransControls.Webview2Browser
         {
             if (_coreWebView2 != null)
             {
-                string clousreUrl = _coreWebView2.Source.ToString().ToLower();
+                string clousreUrl = _coreWebView2.Source.ToString();
                 _viewBrowser.setAddressTextboxUrl(clousreUrl);
             }
         }
