@@ -408,7 +408,10 @@ namespace RalmeRo.TransControls.Webview2Browser
             if (_controller == null)
             {
                 var initialUrl = string.Empty;
-                _ = InitializeAsync(initialUrl);
+                _ = InitializeAsync(initialUrl).ContinueWith(t =>
+                {
+                    if (t.IsFaulted) QiLog.error(t.Exception!, "Webview2Host InitializeAsync error!");
+                });
             }
             else
             {
