@@ -175,12 +175,12 @@ internal class DirectionalPipe : IDisposable
                 QiLog.warn($"[DirectionalPipe] 发送超时 {elapsed.TotalSeconds:F1}s，准备关闭。");
                 shouldClose = true;
             }
-        }
 
-        // Fatal is called outside the lock so the onFatal callback does not run while the pipe
-        // lock is held.
-        if (shouldClose)
-            Fatal();
+            // Fatal runs under the lock, as on the send paths, so releasing the buffer and the send
+            // args cannot race an enqueue or a send completion on another thread.
+            if (shouldClose)
+                Fatal();
+        }
     }
 
     /// <summary>
