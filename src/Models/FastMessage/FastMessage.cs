@@ -249,7 +249,7 @@ namespace RalmeRo.Models.FastMessage
 
                         foreach (Cell cell in row.Elements<Cell>())
                         {
-                            if (cell.CellValue == null)
+                            if (cell.CellValue == null && cell.InlineString == null)
                             {
                                 // An empty first cell is allowed; an empty later cell ends the
                                 // whole import, not just the row.
@@ -270,7 +270,7 @@ namespace RalmeRo.Models.FastMessage
                             if (cel_index < 2)
                             {
                                 //获取一格数据
-                                string cellValue = cell.CellValue.Text.Trim();
+                                string cellValue = (cell.CellValue?.Text ?? cell.InlineString!.InnerText).Trim();
 
                                 //数据来自 字符串列表中的数据
                                 if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
