@@ -162,7 +162,7 @@ namespace RalmeRo.TransControls.Chat
         #region 语言设置
 
         [ObservableProperty]
-        private List<ComboOption> _comboLangItems = new();
+        private ObservableCollection<ComboOption> _comboLangItems = new();
 
         [ObservableProperty]
         private string _selfLang= string.Empty;

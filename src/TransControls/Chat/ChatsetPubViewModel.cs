@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Threading.Tasks;
 using Avalonia.Controls.Notifications;
@@ -26,7 +27,7 @@ public partial class ChatsetPubViewModel : ViewModelBase
     private readonly string _oldGroupId = string.Empty;
     private static readonly ColorToStringConverter ColorConverter = new ColorToStringConverter();
 
-    public List<ComboOption> LangItems { get; }
+    public ObservableCollection<ComboOption> LangItems { get; }
     public List<ComboOption> GroupItems { get; } = new();
 
     [ObservableProperty] private string _chatTitle = string.Empty;

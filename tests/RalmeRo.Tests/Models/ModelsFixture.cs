@@ -97,7 +97,8 @@ namespace RalmeRo.Tests.Models
         {
             "trans/action" or "trans/batchaction" when (string?)b["accountId"] == "down" => new { success = false, message = "账号已停用" },
             "platform/getmemberplatformlist" => new { success = true, items = new[] { new { accountid = "acc1", userid = Uid, platcode = "GOO", platform = "谷歌翻译" } } },
-            "platform/getmemberplatformlanglist" => new { success = true, items = new[] { new { code = "1000", text = "自动" }, new { code = "en", text = "英语" }, new { code = "zh", text = "中文" } } },
+            "platform/getmemberplatformlanglist" => new { success = true, items = (string?)b["accountid"] == "acc2" ? new[] { new { code = "ja", text = "日语" } }
+                : new[] { new { code = "1000", text = "自动" }, new { code = "en", text = "英语" }, new { code = "zh", text = "中文" } } },
             "trans/action" => new { success = true, targetText = $"<{b["targetLang"]}>{b["sourceTxt"]}" },
             "trans/batchaction" => new
             {

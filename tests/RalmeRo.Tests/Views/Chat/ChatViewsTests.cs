@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using RalmeRo.Models;
 using RalmeRo.Models.ChatSet;
@@ -131,6 +132,23 @@ namespace RalmeRo.Tests.Views.Chat
             Assert.Equal($"<{vm.getTargetLang()}>good morning my friend", text);
             var call = _fixture.Calls.Last(c => c.path == "trans/action").body;
             Assert.Equal("acc1", (string?)call["accountId"]);
+        }
+
+        [AvaloniaFact]
+        public async Task AnotherAccount_ShowsItsLanguagesInTheLanguageCombos()
+        {
+            var view = (ChatView)(await groupWithChats(1)).getChatTabs().Single().Content!;
+            var vm = (ChatViewModel)view.DataContext!;
+            var langCombo = view.GetLogicalDescendants().OfType<ComboBox>().First(c => ReferenceEquals(c.ItemsSource, vm.ComboLangItems));
+            langCombo.IsDropDownOpen = true;
+            Dispatcher.UIThread.RunJobs();
+            langCombo.IsDropDownOpen = false;
+
+            vm.PlatformItems.Add(new ComboOption { Value = "acc2", Text = "DeepL" });
+            view.FindControl<ComboBox>("PlatformCombo")!.SelectedIndex = 1;
+            langCombo.IsDropDownOpen = true;
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(new[] { "ja" }, langCombo.GetRealizedContainers().Select(c => ((ComboOption)c.DataContext!).Value));
         }
 
         [AvaloniaFact]
