@@ -568,11 +568,10 @@ namespace RalmeRo.TransControls.Chat
                     QiLog.info("chatRes.info.chatset_accountid:" + getChatInfoResponse.info.chatset_accountid);
                     if (!string.IsNullOrEmpty(AccountId) )
                     {
-                        // Blocks the calling thread on the async account lookup so that
-                        // _accountInfo is filled before the constructor continues. isBuild is
-                        // false because the language fields read by buildBottomInfo are not loaded
-                        // yet at this point.
-                        setAccountInfo(AccountId, false).GetAwaiter().GetResult();
+                        // Not waited for: blocking the UI thread here deadlocks once the lookup
+                        // resumes on it. The status line is rebuilt when the account info arrives;
+                        // the constructor builds it again once the languages are loaded.
+                        _ = setAccountInfo(AccountId);
                     }
                     PlatformCode = getChatInfoResponse.info.chatset_platform;
 

@@ -135,6 +135,16 @@ namespace RalmeRo.Tests.Views.Chat
         }
 
         [AvaloniaFact]
+        public async Task ChatWithSavedAccount_OpensWhileTheServerCannotBeReached()
+        {
+            var groupVm = await groupWithChats(1);
+            string chatId = chatVm(groupVm.getChatTabs().Single()).ChatId;
+            File.WriteAllText(Path.Combine(QiUtil.getAppRootPath(), "line.json"), "{\"webApiUrl\":\"http://127.0.0.1:1/\"}");
+            var view = new ChatView(groupVm.GroupId, chatId, new SukiToastManager(), groupVm);
+            Assert.Equal("acc1", ((ChatViewModel)view.DataContext!).AccountId);
+        }
+
+        [AvaloniaFact]
         public async Task AnotherAccount_ShowsItsLanguagesInTheLanguageCombos()
         {
             var view = (ChatView)(await groupWithChats(1)).getChatTabs().Single().Content!;
