@@ -777,7 +777,7 @@ namespace RalmeRo.TransControls.Chat
         /// Does nothing when the id is unchanged, which avoids a page lookup on repeated calls.
         /// pageId must not be null, because Equals is called on it.
         /// </summary>
-        public void setPageId(string pageId)
+        public async void setPageId(string pageId)
         {
             if(!pageId.Equals(_pageId))
             {
@@ -799,9 +799,9 @@ namespace RalmeRo.TransControls.Chat
                         IsAllowSingleSet = true;
                     }
                 }
-                // Waits synchronously so the languages for the new page are in place before this
-                // method returns.
-                resetPageLangSet().GetAwaiter().GetResult();
+                // Awaited, not waited on: blocking the UI thread deadlocks once the account
+                // lookup resumes on it. The page's languages are set before that lookup.
+                await resetPageLangSet();
             }
         }
 

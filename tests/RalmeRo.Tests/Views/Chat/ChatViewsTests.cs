@@ -145,6 +145,16 @@ namespace RalmeRo.Tests.Views.Chat
         }
 
         [AvaloniaFact]
+        public async Task PageOfAnotherAccount_TakesItsLanguagesWhileTheServerCannotBeReached()
+        {
+            var vm = chatVm((await groupWithChats(1)).getChatTabs().Single());
+            new ChatPageHelper().saveChatPageInfo(new ChatPageLangInfo { uid = ModelsFixture.Uid, chatid = vm.ChatId, pageid = "peer-1", platform = "DEE", accountid = "acc2", selflang = "zh", targetlang = "ja" }, true);
+            File.WriteAllText(Path.Combine(QiUtil.getAppRootPath(), "line.json"), "{\"webApiUrl\":\"http://127.0.0.1:1/\"}");
+            vm.setPageId("peer-1");
+            Assert.Equal(("peer-1", "ja"), (vm.getPageId(), vm.getTargetLang()));
+        }
+
+        [AvaloniaFact]
         public async Task AnotherAccount_ShowsItsLanguagesInTheLanguageCombos()
         {
             var view = (ChatView)(await groupWithChats(1)).getChatTabs().Single().Content!;
