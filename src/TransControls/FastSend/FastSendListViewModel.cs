@@ -185,9 +185,8 @@ namespace RalmeRo.TransControls.FastSend
         [RelayCommand]
         private void RefreshEvent()
         {
-            // Refresh only reloads the data and does not rebind the grid, unlike LoadEvent, which
-            // goes through reload().
-            loadData();
+            // Goes through reload(), like LoadEvent, so the grid is rebound to the reloaded rows.
+            reload();
             SukiToastBuilder toast = _toaManager.CreateToast()
                 .OfType(NotificationType.Success)
                 .Dismiss().After(TimeSpan.FromSeconds(3))

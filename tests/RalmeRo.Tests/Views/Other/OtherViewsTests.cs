@@ -10,6 +10,7 @@ using RalmeRo.Models.ChatViewUtil;
 using RalmeRo.Models.Data;
 using RalmeRo.Models.Data.Context;
 using RalmeRo.Models.Data.Entity;
+using RalmeRo.Models.FastMessage;
 using RalmeRo.Tests.Models;
 using RalmeRo.TransControls.Badge;
 using RalmeRo.TransControls.CacheSet;
@@ -88,6 +89,15 @@ namespace RalmeRo.Tests.Views.Other
             vm.DelEventCommand.Execute(null);
             click(((SukiDialog)_dialogs.ActiveDialog!).ActionButtons, "确定");
             Assert.Empty(vm.FastSendList);
+        }
+
+        [AvaloniaFact]
+        public void QuickReplyRefreshShowsRowsSavedMeanwhile()
+        {
+            var list = show(new FastSendListView(_dialogs, _toasts));
+            new FastMessageHelper().saveFastInfo(new FastMessageInfo { message_uid = ModelsFixture.Uid, message_title = "问候", message_text = "您好" });
+            ((FastSendListViewModel)list.DataContext!).RefreshEventCommand.Execute(null);
+            Assert.Single(list.FindControl<DataGrid>("SendListGrid")!.ItemsSource!.Cast<object>());
         }
 
         [AvaloniaFact]
