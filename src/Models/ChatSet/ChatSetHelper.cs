@@ -231,7 +231,7 @@ namespace RalmeRo.Models.ChatSet
         /// </summary>
         /// <param name="chatId"></param>
         /// <param name="isGroupOpen"></param>
-        public void setGroupOpen(long chatId,bool isGroupOpen)
+        public bool setGroupOpen(long chatId,bool isGroupOpen)
         {
             using (ChatsetContext dbContext = new ChatsetContext())
             {
@@ -241,9 +241,10 @@ namespace RalmeRo.Models.ChatSet
                 {
                     upObj.chatset_isgrouptrans = isGroupOpen;
                     dbContext.Update(upObj);
-                    dbContext.SaveChanges();
+                    return dbContext.SaveChanges() > 0;
                 }
             }
+            return false;
         }
 
         /// <summary>
@@ -251,7 +252,7 @@ namespace RalmeRo.Models.ChatSet
         /// </summary>
         /// <param name="chatId"></param>
         /// <param name="isComment"></param>
-        public void setCommentOpen(long chatId, bool isComment)
+        public bool setCommentOpen(long chatId, bool isComment)
         {
             using (ChatsetContext dbContext = new ChatsetContext())
             {
@@ -261,9 +262,10 @@ namespace RalmeRo.Models.ChatSet
                 {
                     upObj.chatset_iscomment = isComment;
                     dbContext.Update(upObj);
-                    dbContext.SaveChanges();
+                    return dbContext.SaveChanges() > 0;
                 }
             }
+            return false;
         }
 
         /// <summary>
@@ -271,7 +273,7 @@ namespace RalmeRo.Models.ChatSet
         /// </summary>
         /// <param name="chatId"></param>
         /// <param name="isOpen"></param>
-        public void setTransOpen(long chatId, bool isOpen)
+        public bool setTransOpen(long chatId, bool isOpen)
         {
             using (ChatsetContext dbContext = new ChatsetContext())
             {
@@ -281,9 +283,10 @@ namespace RalmeRo.Models.ChatSet
                 {
                     upObj.chatset_isopen = isOpen;
                     dbContext.Update(upObj);
-                    dbContext.SaveChanges();
+                    return dbContext.SaveChanges() > 0;
                 }
             }
+            return false;
         }
         /// <summary>
         /// 设置accountId信息，登录过程中隐藏已经设置过AccountId的通道

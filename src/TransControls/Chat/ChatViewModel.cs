@@ -968,19 +968,22 @@ namespace RalmeRo.TransControls.Chat
         private void GoupOpenChangeEvent(bool isShow= false)
         {
             // The checkbox binding has already updated IsGroupTransOpen, so the new state is sent.
-            // ChatId must parse as a long here and in the other toggles.
-            getChatsetHelper().setGroupOpen(Int64.Parse(ChatId),IsGroupTransOpen);
+            // ChatId must parse as a long here and in the other toggles. When nothing is saved the
+            // checkbox goes back to the saved state and the toast says so.
+            bool saved = getChatsetHelper().setGroupOpen(Int64.Parse(ChatId),IsGroupTransOpen);
+            if (!saved) IsGroupTransOpen = !IsGroupTransOpen;
 
             string info = "群组翻译关闭";
             if(IsGroupTransOpen)
             {
                 info = "群组翻译打开";
             }
+            if (!saved) info = "保存失败，" + info;
             RestChatWebStatus();
             buildBottomInfo();
             if(isShow)
             {
-                this.ToastManager.CreateToast().OfType(NotificationType.Success).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
+                this.ToastManager.CreateToast().OfType(saved ? NotificationType.Success : NotificationType.Warning).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
                 .ByClicking().WithTitle("提示").WithContent(info).Queue();
             }
 
@@ -989,16 +992,18 @@ namespace RalmeRo.TransControls.Chat
         [RelayCommand]
         private void CommentOpenChangeEvent(bool isShow = false)
         {
-            getChatsetHelper().setCommentOpen(Int64.Parse(ChatId), IsCommentOpen);
+            bool saved = getChatsetHelper().setCommentOpen(Int64.Parse(ChatId), IsCommentOpen);
+            if (!saved) IsCommentOpen = !IsCommentOpen;
 
             string info = "备注关";
             if (IsCommentOpen)
             {
                 info = "备注开";
             }
+            if (!saved) info = "保存失败，" + info;
             if(isShow)
             {
-                this.ToastManager.CreateToast().OfType(NotificationType.Success).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
+                this.ToastManager.CreateToast().OfType(saved ? NotificationType.Success : NotificationType.Warning).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
                 .ByClicking().WithTitle("提示").WithContent(info).Queue();
             }
 
@@ -1010,15 +1015,17 @@ namespace RalmeRo.TransControls.Chat
         {
             // The toast is always shown here, unlike the other toggles, which show it only when
             // isShow is true.
-            getChatsetHelper().setTransOpen(Int64.Parse(ChatId), IsTransOpen);
+            bool saved = getChatsetHelper().setTransOpen(Int64.Parse(ChatId), IsTransOpen);
+            if (!saved) IsTransOpen = !IsTransOpen;
             string info = "翻译关闭，发送消息将原文发出";
             if (IsTransOpen)
             {
                 info = "翻译打开,发送消息正常翻译";
             }
+            if (!saved) info = "保存失败，" + info;
             RestChatWebStatus();
             buildBottomInfo();
-            this.ToastManager.CreateToast().OfType(NotificationType.Success).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
+            this.ToastManager.CreateToast().OfType(saved ? NotificationType.Success : NotificationType.Warning).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
                 .ByClicking().WithTitle("提示").WithContent(info).Queue();
         }
 
