@@ -676,6 +676,12 @@ namespace RalmeRo.TransControls.Chat
                         ComboLangItems.Add(comboOption);
                     }
                 }
+                // Refilling drops the combos' selection: setting the languages again selects them
+                // in the new list where the account offers them.
+                string selfLang = SelfLang, targetLang = TargetLang;
+                SelfLang = TargetLang = string.Empty;
+                SelfLang = selfLang;
+                TargetLang = targetLang;
             }
         }
 

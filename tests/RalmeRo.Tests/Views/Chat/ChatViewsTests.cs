@@ -169,6 +169,10 @@ namespace RalmeRo.Tests.Views.Chat
             langCombo.IsDropDownOpen = true;
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(new[] { "ja" }, langCombo.GetRealizedContainers().Select(c => ((ComboOption)c.DataContext!).Value));
+
+            view.FindControl<ComboBox>("PlatformCombo")!.SelectedIndex = 0;
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal("en", ((ComboOption)langCombo.SelectedItem!).Value);
         }
 
         [AvaloniaFact]
