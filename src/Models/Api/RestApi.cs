@@ -63,14 +63,14 @@ namespace RalmeRo.Models.Api
                     }
                     HttpContent httpContent = new StringContent(postJsonData, Encoding.UTF8, "application/json");
                     client.DefaultRequestHeaders.Add("User-Agent", "Quaretia/2.0 (Avalonia; .NET Core 8.0; Windows 11)");
-                    HttpResponseMessage response = client.PostAsync(url, httpContent).Result;
+                    HttpResponseMessage response = await client.PostAsync(url, httpContent).ConfigureAwait(false);
                     if (response.IsSuccessStatusCode)
                     {
-                        result = response.Content.ReadAsStringAsync().Result;
+                        result = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     }
                     else
                     {
-                        _ = await response.Content.ReadAsStringAsync();
+                        _ = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     }
 
                 }
@@ -87,14 +87,14 @@ namespace RalmeRo.Models.Api
                     }
                     HttpContent httpContent = new StringContent(postJsonData, Encoding.UTF8, "application/json");
                     client.DefaultRequestHeaders.Add("User-Agent", "Quaretia/2.0 (Avalonia; .NET Core 8.0; Windows 11)");
-                    HttpResponseMessage response = await client.PostAsync(url, httpContent);
+                    HttpResponseMessage response = await client.PostAsync(url, httpContent).ConfigureAwait(false);
                     if (response.IsSuccessStatusCode)
                     {
-                        result = await response.Content.ReadAsStringAsync();
+                        result = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     }
                     else
                     {
-                        _ = await response.Content.ReadAsStringAsync();
+                        _ = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     }
 
                 }
@@ -177,7 +177,7 @@ namespace RalmeRo.Models.Api
                     }
                 default:
                     {
-                        result = await postRequest(url,postJson, isToken);
+                        result = await postRequest(url,postJson, isToken).ConfigureAwait(false);
                         break;
                     }
             }

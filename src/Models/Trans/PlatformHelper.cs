@@ -46,12 +46,12 @@ namespace RalmeRo.Models.Trans
 
             try
             {
-                response = await getPlatformApi().getMemberPlatformList(req);
+                response = await getPlatformApi().getMemberPlatformList(req).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
                 QiLog.warn(ex, "getRemotePlatformList() error,request again.");
-                response = await getPlatformApi().getMemberPlatformList(req);
+                response = await getPlatformApi().getMemberPlatformList(req).ConfigureAwait(false);
             }
 
             return response;
@@ -99,7 +99,7 @@ namespace RalmeRo.Models.Trans
         public async Task<bool> resetPlatformList()
         {
             bool reault = true;
-            GetMemberPlatformListResponse response = await getRemotePlatformList();
+            GetMemberPlatformListResponse response = await getRemotePlatformList().ConfigureAwait(false);
 
             if(response != null)
             {

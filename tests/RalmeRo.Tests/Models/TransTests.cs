@@ -41,7 +41,9 @@ namespace RalmeRo.Tests.Models
         [Fact]
         public async Task TranslatesThroughApiAndStoresHistoryAndCache()
         {
-            Assert.Equal("<en>" + Zh, await _h.getQuareTiaget(info(Zh)));
+            var pending = _h.getQuareTiaget(info(Zh));
+            Assert.False(pending.IsCompleted);
+            Assert.Equal("<en>" + Zh, await pending);
             Assert.Equal(1, _f.CallCount("trans/action"));
             using (var c = new ChatCacheContext()) Assert.Equal("<en>" + Zh, c.tbl_chatcache.Single().chatcache_target);
             using (var c = new ChatLogContext()) Assert.Equal("<en>" + Zh, c.tbl_chatlog.Single().chatlog_target);

@@ -42,7 +42,7 @@ namespace RalmeRo.Models.Api.ChatSet
             try
             {
                 string post_json = JsonConvert.SerializeObject(req);
-                string result = await getRestApi().getWebApiResponse(_apiUrl + "chatset/" + action, post_json, true);
+                string result = await getRestApi().getWebApiResponse(_apiUrl + "chatset/" + action, post_json, true).ConfigureAwait(false);
                 T response = new T();
                 if (!string.IsNullOrEmpty(result))
                 {

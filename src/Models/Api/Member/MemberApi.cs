@@ -45,7 +45,7 @@ namespace RalmeRo.Models.Api.Member
             {
                 MemberLoginRequest req = new MemberLoginRequest { username = username, password = password };
                 string post_json = JsonConvert.SerializeObject(req);
-                string result = await getRestApi().getWebApiResponse(this._memberLoginUrl, post_json, false);
+                string result = await getRestApi().getWebApiResponse(this._memberLoginUrl, post_json, false).ConfigureAwait(false);
                 if (string.IsNullOrEmpty(result))
                 {
                     return new MemberLoginResponse { success = false, message = "无法连接服务器!" };
@@ -68,7 +68,7 @@ namespace RalmeRo.Models.Api.Member
             {
                 MemberChangePasswordRequest req = new MemberChangePasswordRequest { uid = uid, token = token, oldpassword = oldpassword, newpassword = newpassword };
                 string post_json = JsonConvert.SerializeObject(req);
-                string result = await getRestApi().getWebApiResponse(this._changePasswordUrl, post_json, false);
+                string result = await getRestApi().getWebApiResponse(this._changePasswordUrl, post_json, false).ConfigureAwait(false);
                 if (string.IsNullOrEmpty(result))
                 {
                     return new ApiResponse { success = false, message = "无法连接服务器!" };
@@ -91,7 +91,7 @@ namespace RalmeRo.Models.Api.Member
             {
                 GetMemberAccountInfoRequest req = new GetMemberAccountInfoRequest { userid = uid, accountid = accountId };
                 string post_json = JsonConvert.SerializeObject(req);
-                string result = await getRestApi().getWebApiResponse(this._getAccountInfoUrl, post_json, true);
+                string result = await getRestApi().getWebApiResponse(this._getAccountInfoUrl, post_json, true).ConfigureAwait(false);
                 GetMemberAccountInfoResponse response = new GetMemberAccountInfoResponse();
                 if (!string.IsNullOrEmpty(result))
                 {

@@ -45,7 +45,7 @@ namespace RalmeRo.Models.Api.Platform
             {
                 string post_json = JsonConvert.SerializeObject(req);
 
-                string result = await getRestApi().getWebApiResponse(this._getMemberPlatformListUrl, post_json, true);
+                string result = await getRestApi().getWebApiResponse(this._getMemberPlatformListUrl, post_json, true).ConfigureAwait(false);
                 GetMemberPlatformListResponse getMemberPlatformListResponse = new GetMemberPlatformListResponse();
                 if (!string.IsNullOrEmpty(result))
                 {

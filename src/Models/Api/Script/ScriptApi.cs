@@ -46,7 +46,7 @@ namespace RalmeRo.Models.Api.Script
                 postRequest.code = code;
                 postRequest.ver = "V2.0";
                 string post_json = JsonConvert.SerializeObject(postRequest);
-                string result = await getRestApi().getWebApiResponse(this._getScriptUrl, post_json);
+                string result = await getRestApi().getWebApiResponse(this._getScriptUrl, post_json).ConfigureAwait(false);
                 string scriptclj = ScriptUtil.Decode(result);
                 return scriptclj;
 
@@ -71,7 +71,7 @@ namespace RalmeRo.Models.Api.Script
                 postRequest.code = code;
                 postRequest.ver = "V2.0";
                 string post_json = JsonConvert.SerializeObject(postRequest);
-                string result = await getRestApi().getWebApiResponse(this._getScriptUrl, post_json);
+                string result = await getRestApi().getWebApiResponse(this._getScriptUrl, post_json).ConfigureAwait(false);
                 return result;
             }
             catch (Exception ex)

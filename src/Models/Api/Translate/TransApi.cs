@@ -40,7 +40,7 @@ namespace RalmeRo.Models.Api.Translate
             try
             {
                 var post_json = JsonConvert.SerializeObject(request);
-                var result = await getRestApi().getWebApiResponse(_transActionUrl, post_json,true);
+                var result = await getRestApi().getWebApiResponse(_transActionUrl, post_json,true).ConfigureAwait(false);
                 TransClientResponse transClientResponse = new TransClientResponse();
                 if (!string.IsNullOrEmpty(result))
                 {
@@ -71,7 +71,7 @@ namespace RalmeRo.Models.Api.Translate
             try
             {
                 var post_json = JsonConvert.SerializeObject(request);
-                var result = await getRestApi().getWebApiResponse(_transBatchActionUrl, post_json, true);
+                var result = await getRestApi().getWebApiResponse(_transBatchActionUrl, post_json, true).ConfigureAwait(false);
                 TransClientBatchResponse transClientBatchResponse = new TransClientBatchResponse();
                 if (!string.IsNullOrEmpty(result))
                 {

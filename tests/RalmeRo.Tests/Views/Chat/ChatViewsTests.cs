@@ -166,13 +166,20 @@ namespace RalmeRo.Tests.Views.Chat
 
             vm.PlatformItems.Add(new ComboOption { Value = "acc2", Text = "DeepL" });
             view.FindControl<ComboBox>("PlatformCombo")!.SelectedIndex = 1;
+            await settle(() => vm.ComboLangItems.Count == 1);
             langCombo.IsDropDownOpen = true;
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(new[] { "ja" }, langCombo.GetRealizedContainers().Select(c => ((ComboOption)c.DataContext!).Value));
 
             view.FindControl<ComboBox>("PlatformCombo")!.SelectedIndex = 0;
-            Dispatcher.UIThread.RunJobs();
+            await settle(() => vm.ComboLangItems.Count > 1);
             Assert.Equal("en", ((ComboOption)langCombo.SelectedItem!).Value);
+        }
+
+        /// <summary>Runs the UI jobs until the account's answer has come back (up to 5 s).</summary>
+        private static async Task settle(Func<bool> done)
+        {
+            for (int i = 0; i < 250 && !done(); i++) { await Task.Delay(20); Dispatcher.UIThread.RunJobs(); }
         }
 
         [AvaloniaFact]
