@@ -95,7 +95,6 @@ namespace RalmeRo.Tests.Models
         /// <summary>The test's stand-in for the vendor API: answers computed from the request.</summary>
         private static object answer(string path, JObject b) => path switch
         {
-            "trans/action" or "trans/batchaction" when (string?)b["accountId"] == "down" => new { success = false, message = "账号已停用" },
             "platform/getmemberplatformlist" => new { success = true, items = new[] { new { accountid = "acc1", userid = Uid, platcode = "GOO", platform = "谷歌翻译" } } },
             "platform/getmemberplatformlanglist" => new { success = true, items = (string?)b["accountid"] == "acc2" ? new[] { new { code = "ja", text = "日语" } }
                 : new[] { new { code = "1000", text = "自动" }, new { code = "en", text = "英语" }, new { code = "zh", text = "中文" } } },

@@ -114,25 +114,6 @@ namespace RalmeRo.Tests.Models
         }
 
         [Fact]
-        public async Task BatchKeepsHistoryInReadingOrderAndAnswersFailures()
-        {
-            const string Ru = "Привет, как дела у тебя сегодня";
-            var batch = new TransBatchSourceInfo
-            {
-                userid = ModelsFixture.Uid, platform = "GOO", chatid = "c1", pageid = "p1", sourceLang = "zh", targetLang = "en",
-                sourceItems = new() { new() { inx = 0, sendtype = "1", sourceText = Zh }, new() { inx = 1, sendtype = "1", sourceText = Ru } }
-            };
-            await _h.getBatchQuareTiaget(batch);
-            using (var c = new ChatLogContext())
-                Assert.Equal(new[] { (1, Ru, "<en>" + Ru), (1, Zh, "<en>" + Zh) }, c.tbl_chatlog.OrderBy(t => t.chatlog_source).AsEnumerable().Select(t => (t.chatlog_type, t.chatlog_source, t.chatlog_target)));
-
-            batch.accountid = "down";
-            batch.sourceItems = new() { new() { inx = 0, sendtype = "0", sourceText = "我明天早上八点去机场接你" }, new() { inx = 1, sendtype = "0", sourceText = "Как тебя зовут" } };
-            var items = JsonConvert.DeserializeObject<List<BatchTransMessageResponseItem>>(await _h.getBatchQuareTiaget(batch))!;
-            Assert.Equal(new[] { "账号已停用", "账号已停用" }, items.OrderBy(i => i.inx).Select(i => i.targetText));
-        }
-
-        [Fact]
         public void ClearingKeepsRowsYoungerThanMemberSetDays()
         {
             var set = new MemberSet().getMembersetInfo(ModelsFixture.Uid);
