@@ -48,9 +48,6 @@ namespace RalmeRo.TransControls.Webview2Browser
 
             try
             {
-                using var ignoreCancel = new CancellationTokenSource();
-                using var combined = CancellationTokenSource.CreateLinkedTokenSource(ignoreCancel.Token, linkedToken);
-
                 // Only the first resolved address is tried; an empty result makes addrs[0] throw,
                 // which lands in the general exception branch.
                 var addrs = await Dns.GetHostAddressesAsync(socksHost);
@@ -63,17 +60,17 @@ namespace RalmeRo.TransControls.Webview2Browser
 
                 // A failed or cancelled step below leaves the socket to the finally block, which
                 // closes it.
-                await socket.ConnectAsync(endPoint, combined.Token).ConfigureAwait(false);
+                await socket.ConnectAsync(endPoint, linkedToken).ConfigureAwait(false);
 
                 // 发送客户端问候
                 var helloBuf = string.IsNullOrEmpty(socksUser)
                     ? new byte[] { 0x05, 0x01, METHOD_NO_AUTH }
                     : new byte[] { 0x05, 0x01, METHOD_USERPASS };
-                await socket.SendAsync(helloBuf, SocketFlags.None, combined.Token).ConfigureAwait(false);
+                await socket.SendAsync(helloBuf, SocketFlags.None, linkedToken).ConfigureAwait(false);
 
                 // 接收服务器选择
                 var recvBuf = new byte[2];
-                if (!await RecvExactAsync(socket, recvBuf, 0, 2, combined.Token))
+                if (!await RecvExactAsync(socket, recvBuf, 0, 2, linkedToken))
                     return Socks5ConnectResult.Fail("SOCKS5 handshake reply too short.");
                 // 0xFF in the second byte means the proxy accepted none of the offered methods;
                 // the version byte is not checked here.

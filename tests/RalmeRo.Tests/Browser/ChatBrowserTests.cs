@@ -184,16 +184,7 @@ namespace RalmeRo.Tests.Browser
                 c.chatset_proxypassword = "pass1";
             });
             using var api = new ScriptServer();
-            var web = new HttpListener();
-            int webPort = BrowserData.freePort();
-            web.Prefixes.Add($"http://127.0.0.1:{webPort}/");
-            web.Start();
-            _ = Task.Run(async () =>
-            {
-                var ctx = await web.GetContextAsync();
-                ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes("page " + ctx.Request.Url!.AbsolutePath));
-                ctx.Response.Close();
-            });
+            var web = BrowserData.webServer("page", out int webPort);
 
             var host = new ChatWebview2Host(1, chatId, new ChatView(), new ChatWebviewBrowser());
             await host.InitializeAsync();
