@@ -163,7 +163,6 @@ internal class DirectionalPipe : IDisposable
     {
         if (_closed) return;
 
-        bool shouldClose = false;
         lock (_lock)
         {
             if (_closed || !_sending)
@@ -173,13 +172,10 @@ internal class DirectionalPipe : IDisposable
             if (elapsed > _sendTimeout)
             {
                 QiLog.warn($"[DirectionalPipe] 发送超时 {elapsed.TotalSeconds:F1}s，准备关闭。");
-                shouldClose = true;
-            }
-
-            // Fatal runs under the lock, as on the send paths, so releasing the buffer and the send
-            // args cannot race an enqueue or a send completion on another thread.
-            if (shouldClose)
+                // Fatal runs under the lock, as on the send paths, so releasing the buffer and the send
+                // args cannot race an enqueue or a send completion on another thread.
                 Fatal();
+            }
         }
     }
 

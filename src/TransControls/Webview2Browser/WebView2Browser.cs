@@ -64,8 +64,8 @@ namespace RalmeRo.TransControls.Webview2Browser
 
                 // 发送客户端问候
                 var helloBuf = string.IsNullOrEmpty(socksUser)
-                    ? new byte[] { 0x05, 0x01, METHOD_NO_AUTH }
-                    : new byte[] { 0x05, 0x01, METHOD_USERPASS };
+                    ? new byte[] { SOCKS_VERSION, 0x01, METHOD_NO_AUTH }
+                    : new byte[] { SOCKS_VERSION, 0x01, METHOD_USERPASS };
                 await socket.SendAsync(helloBuf, SocketFlags.None, linkedToken).ConfigureAwait(false);
 
                 // 接收服务器选择
@@ -170,21 +170,21 @@ namespace RalmeRo.TransControls.Webview2Browser
 
                 byte[] clientHello;
                 if (!string.IsNullOrEmpty(cfg.User))
-                    clientHello = new byte[] { 0x05, 0x01, 0x02 };
+                    clientHello = new byte[] { SOCKS_VERSION, 0x01, METHOD_USERPASS };
                 else
-                    clientHello = new byte[] { 0x05, 0x01, 0x00 };
+                    clientHello = new byte[] { SOCKS_VERSION, 0x01, METHOD_NO_AUTH };
 
                 socket.Send(clientHello);
 
                 var handshakeReply = new byte[2];
                 if (!RecvExact(socket, handshakeReply, 0, 2))
                     throw new Exception("SOCKS5 握手失败：回复太短");
-                if (handshakeReply[0] != 0x05) throw new Exception($"SOCKS5 握手失败：版本号错误 {handshakeReply[0]}");
+                if (handshakeReply[0] != SOCKS_VERSION) throw new Exception($"SOCKS5 握手失败：版本号错误 {handshakeReply[0]}");
                 if (handshakeReply[1] == 0xFF) throw new Exception("SOCKS5 握手失败：无可接受的认证方式");
 
                 // Method 0x02 is only answered with credentials when the proxy selects it; if it picks
                 // 0x00 the auth step is skipped even though a user was set.
-                if (handshakeReply[1] == 0x02)
+                if (handshakeReply[1] == METHOD_USERPASS)
                 {
                     var userBytes = Encoding.ASCII.GetBytes(cfg.User);
                     var passBytes = Encoding.ASCII.GetBytes(cfg.Pass);
@@ -214,16 +214,16 @@ namespace RalmeRo.TransControls.Webview2Browser
                 {
                     if (ip.AddressFamily == AddressFamily.InterNetwork)
                     {
-                        atyp = 0x01; addrField = ip.GetAddressBytes();
+                        atyp = ATYP_IPV4; addrField = ip.GetAddressBytes();
                     }
                     else if (ip.AddressFamily == AddressFamily.InterNetworkV6)
                     {
-                        atyp = 0x04; addrField = ip.GetAddressBytes();
+                        atyp = ATYP_IPV6; addrField = ip.GetAddressBytes();
                     }
                     else
                     {
                         var domainBytes = Encoding.ASCII.GetBytes(destHost);
-                        atyp = 0x03;
+                        atyp = ATYP_DOMAIN;
                         addrField = new byte[1 + domainBytes.Length];
                         addrField[0] = (byte)domainBytes.Length;
                         Buffer.BlockCopy(domainBytes, 0, addrField, 1, domainBytes.Length);
@@ -232,7 +232,7 @@ namespace RalmeRo.TransControls.Webview2Browser
                 else
                 {
                     var domainBytes = Encoding.ASCII.GetBytes(destHost);
-                    atyp = 0x03;
+                    atyp = ATYP_DOMAIN;
                     addrField = new byte[1 + domainBytes.Length];
                     addrField[0] = (byte)domainBytes.Length;
                     Buffer.BlockCopy(domainBytes, 0, addrField, 1, domainBytes.Length);
@@ -243,8 +243,8 @@ namespace RalmeRo.TransControls.Webview2Browser
                 // Request is VER, CMD, RSV, ATYP, address, port; for an IPv4 target that is 4 + 4 + 2
                 // = 10 bytes.
                 var req = new byte[4 + addrField.Length + 2];
-                req[0] = 0x05;
-                req[1] = 0x01;
+                req[0] = SOCKS_VERSION;
+                req[1] = CMD_CONNECT;
                 req[2] = 0x00;
                 req[3] = atyp;
                 Buffer.BlockCopy(addrField, 0, req, 4, addrField.Length);
@@ -254,7 +254,7 @@ namespace RalmeRo.TransControls.Webview2Browser
 
                 var connReply = new byte[4];
                 if (!RecvExact(socket, connReply, 0, 4)) throw new Exception("SOCKS5 回复太短（header）");
-                if (connReply[0] != 0x05) throw new Exception($"SOCKS5 回复版本错误: {connReply[0]}");
+                if (connReply[0] != SOCKS_VERSION) throw new Exception($"SOCKS5 回复版本错误: {connReply[0]}");
                 byte rep = connReply[1];
                 if (rep != 0x00) throw new Exception($"SOCKS5 连接失败，rep={rep}");
 
@@ -264,9 +264,9 @@ namespace RalmeRo.TransControls.Webview2Browser
                 int boundLen;
                 switch (aType)
                 {
-                    case 0x01: boundLen = 4; break;
-                    case 0x04: boundLen = 16; break;
-                    case 0x03:
+                    case ATYP_IPV4: boundLen = 4; break;
+                    case ATYP_IPV6: boundLen = 16; break;
+                    case ATYP_DOMAIN:
                         var lenBuf = new byte[1];
                         if (!RecvExact(socket, lenBuf, 0, 1)) throw new Exception("SOCKS5 域名长度回复太短");
                         boundLen = lenBuf[0];
@@ -375,8 +375,7 @@ namespace RalmeRo.TransControls.Webview2Browser
         {
             if (_coreWebView2 != null)
             {
-                string clousreUrl = _coreWebView2.Source.ToString();
-                _viewBrowser.setAddressTextboxUrl(clousreUrl);
+                _viewBrowser.setAddressTextboxUrl(_coreWebView2.Source.ToString());
             }
         }
         public void Navigate(string url)
