@@ -56,7 +56,7 @@ namespace RalmeRo.Models.ChatViewUtil
             ChatViewModel vm = getChatViewModel();
             return Task.Run(() =>
             {
-                return vm.getIsTranOpen();
+                return vm.getIsTransOpen();
             });
         }
 

@@ -98,7 +98,7 @@ namespace RalmeRo.TransControls.Chat
         private bool _isCommentOpen;
 
         [ObservableProperty]
-        private string _PlatformCode = string.Empty;
+        private string _platformCode = string.Empty;
 
         [ObservableProperty]
         private string _transLangInfo = string.Empty;
@@ -665,14 +665,14 @@ namespace RalmeRo.TransControls.Chat
             if (getMemberPlatformLangListResponse.success)
             {
                 ComboLangItems.Clear();
-                foreach (var accInfo in getMemberPlatformLangListResponse.items)
+                foreach (var langInfo in getMemberPlatformLangListResponse.items)
                 {
                     // Items with code "1000" are never added to the language combo.
-                    if (accInfo.code != "1000")
+                    if (langInfo.code != "1000")
                     {
                         ComboOption comboOption = new();
-                        comboOption.Value = accInfo.code;
-                        comboOption.Text = accInfo.text;
+                        comboOption.Value = langInfo.code;
+                        comboOption.Text = langInfo.text;
                         ComboLangItems.Add(comboOption);
                     }
                 }
@@ -718,7 +718,7 @@ namespace RalmeRo.TransControls.Chat
             }
         }
 
-        public bool getIsTranOpen()
+        public bool getIsTransOpen()
         {
             return IsTransOpen;
         }
@@ -861,9 +861,9 @@ namespace RalmeRo.TransControls.Chat
         public string getCommentInfo(string userCode)
         {
             string userid = getCurruser().getActiveCurrUser().curruser_uid;
-            CommentHelper sencen = new CommentHelper();
+            CommentHelper commentHelper = new CommentHelper();
             // ChatId must parse as a long.
-            return  sencen.getCommentJson(userid, userCode, Int64.Parse(ChatId));  
+            return  commentHelper.getCommentJson(userid, userCode, Int64.Parse(ChatId));  
         }
 
         #endregion
@@ -960,7 +960,7 @@ namespace RalmeRo.TransControls.Chat
             }
         }
 
-        private void RestChatWebStatus()
+        private void ResetChatWebStatus()
         {
             _currView.Find<Decorator>("ChatViewPanel");
         }
@@ -985,7 +985,7 @@ namespace RalmeRo.TransControls.Chat
                 info = "群组翻译打开";
             }
             if (!saved) info = "保存失败，" + info;
-            RestChatWebStatus();
+            ResetChatWebStatus();
             buildBottomInfo();
             if(isShow)
             {
@@ -1029,7 +1029,7 @@ namespace RalmeRo.TransControls.Chat
                 info = "翻译打开,发送消息正常翻译";
             }
             if (!saved) info = "保存失败，" + info;
-            RestChatWebStatus();
+            ResetChatWebStatus();
             buildBottomInfo();
             this.ToastManager.CreateToast().OfType(saved ? NotificationType.Success : NotificationType.Warning).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
                 .ByClicking().WithTitle("提示").WithContent(info).Queue();
@@ -1067,9 +1067,9 @@ namespace RalmeRo.TransControls.Chat
             param.chatset_proxyusername = ProxyUsername;
             param.chatset_proxypassword = ProxyPassword;
 
-            var getChatInfoResponse = getChatsetHelper().saveChatSetProxyInfo(param);
+            var saveResponse = getChatsetHelper().saveChatSetProxyInfo(param);
 
-            if(getChatInfoResponse.success)
+            if(saveResponse.success)
             {
                 _isRealProxy = IsProxy;
                 // The browser is reinitialised only after a successful save, so the proxy change
@@ -1085,7 +1085,7 @@ namespace RalmeRo.TransControls.Chat
                 if (isShow)
                 {
                     this.ToastManager.CreateToast().OfType(NotificationType.Warning).Dismiss().After(TimeSpan.FromSeconds(3)).Dismiss()
-                    .ByClicking().WithTitle("提示").WithContent("代理配置修改失败."+ getChatInfoResponse.message).Queue();
+                    .ByClicking().WithTitle("提示").WithContent("代理配置修改失败."+ saveResponse.message).Queue();
                 }
             }
         }
@@ -1100,7 +1100,6 @@ namespace RalmeRo.TransControls.Chat
                 var crrWindow = this._currView.FindAncestorOfType<SukiWindow>();
                 TrMessageBoxWindow.ShowDialog(crrWindow, "请输入内容", true);
             }else{
-                 var crrWindow = this._currView.FindAncestorOfType<SukiWindow>();
                 string sendTxt = OutSendMessage.Trim();
                 sendFastMessage(sendTxt);
                 OutSendMessage = string.Empty;

@@ -101,13 +101,13 @@ namespace RalmeRo.TransControls.Customer
             _searchInfo.pageSize = 30;
             _searchInfo.currPage = CurrPage;
             _searchInfo.searchKey = SearchKey;
-            CommentSearchResult searchInfo = getCommentHelper().getSearchResult(_searchInfo);
-            CustomerList = new ObservableCollection<CommentSearchItem>(searchInfo.items);
+            CommentSearchResult searchResult = getCommentHelper().getSearchResult(_searchInfo);
+            CustomerList = new ObservableCollection<CommentSearchItem>(searchResult.items);
             // The current page is taken back from the search result, so a requested page is
             // replaced by whatever page the helper actually returned. For example, with CurrPage 4
             // and countPage 3 the label shows the page the helper reports.
-            CurrPage = searchInfo.currPage;
-            TotalPage = searchInfo.countPage;
+            CurrPage = searchResult.currPage;
+            TotalPage = searchResult.countPage;
             CurrPageInfo = string.Format(" 第 {0} 页 / 共 {1} 页 ", CurrPage, TotalPage);
         }
 
@@ -117,11 +117,11 @@ namespace RalmeRo.TransControls.Customer
             // The grid's ItemsSource is cleared and reassigned because loadData replaces
             // CustomerList with a new collection, and the grid must be pointed at that new
             // instance.
-            var taskData = _currView?.FindControl<DataGrid>("CustomerListGrid");
-            if (taskData != null)
+            var dataGrid = _currView?.FindControl<DataGrid>("CustomerListGrid");
+            if (dataGrid != null)
             {
-                taskData.ItemsSource = null;
-                taskData.ItemsSource = CustomerList;
+                dataGrid.ItemsSource = null;
+                dataGrid.ItemsSource = CustomerList;
             }
         }
 
@@ -407,9 +407,9 @@ namespace RalmeRo.TransControls.Customer
                 DefaultExtension = ".xlsx", // 默认扩展名
             };
             // The storage provider is taken from the enclosing SukiWindow. If the view is not
-            // hosted in one, topauth is null and the next line throws.
-            var topauth = Avalonia.VisualTree.VisualExtensions.FindAncestorOfType<SukiUI.Controls.SukiWindow>(_currView);
-            var file = await topauth.StorageProvider.SaveFilePickerAsync(saveFileDialog);
+            // hosted in one, topLevel is null and the next line throws.
+            var topLevel = Avalonia.VisualTree.VisualExtensions.FindAncestorOfType<SukiUI.Controls.SukiWindow>(_currView);
+            var file = await topLevel.StorageProvider.SaveFilePickerAsync(saveFileDialog);
             // A null file means the user cancelled the picker, so nothing is exported.
             if (file != null)
             {

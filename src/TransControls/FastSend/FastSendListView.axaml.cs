@@ -70,10 +70,10 @@ public partial class FastSendListView : UserControl
         {
             var selectedFile = result[0];
             // TryGetLocalPath can return null when the picked file has no local path.
-            string selectedImagePath = selectedFile.TryGetLocalPath();
+            string excelFilePath = selectedFile.TryGetLocalPath();
             if (this.DataContext is FastSendListViewModel vm)
             {
-                vm.loadExcelEvent(selectedImagePath);
+                vm.loadExcelEvent(excelFilePath);
             }
         }
     }

@@ -173,13 +173,13 @@ namespace RalmeRo.TransControls.FastSend
             catch (Exception ex)
             {
                 RalmeRo.Models.QiLog.warn(ex, "退出失败");
-                SukiToastBuilder toasta = _toaManager.CreateToast()
+                SukiToastBuilder toast = _toaManager.CreateToast()
                     .OfType(NotificationType.Warning)
                     .Dismiss().After(TimeSpan.FromSeconds(3))
                     .Dismiss().ByClicking()
                     .WithTitle("提示")
                     .WithContent("退出失败.");
-                toasta.Queue();
+                toast.Queue();
             }
         }
         [RelayCommand]
@@ -209,13 +209,13 @@ namespace RalmeRo.TransControls.FastSend
             }
             else
             {
-                SukiToastBuilder toasta = _toaManager.CreateToast()
+                SukiToastBuilder toast = _toaManager.CreateToast()
                     .OfType(NotificationType.Warning)
                     .Dismiss().After(TimeSpan.FromSeconds(3))
                     .Dismiss().ByClicking()
                     .WithTitle("提示")
                     .WithContent("未选中任何信息");
-                toasta.Queue();
+                toast.Queue();
             }
         }
 
@@ -415,13 +415,13 @@ namespace RalmeRo.TransControls.FastSend
             }
             else
             {
-                SukiToastBuilder toasta = _toaManager.CreateToast()
+                SukiToastBuilder toast = _toaManager.CreateToast()
                     .OfType(NotificationType.Warning)
                     .Dismiss().After(TimeSpan.FromSeconds(3))
                     .Dismiss().ByClicking()
                     .WithTitle("提示")
                     .WithContent("未选中任何信息");
-                toasta.Queue();
+                toast.Queue();
             }
         }
     }

@@ -49,7 +49,7 @@ public partial class MainTabView : UserControl
     /// duplicate is created. A name not listed in the switch does nothing.
     /// </summary>
     public void showTab(string tabName,
-        ISukiDialogManager dialogManger,
+        ISukiDialogManager dialogManager,
         ISukiToastManager toastManager)
     {
         // This matches against TabItem.Name, so each case's Name must equal its case label, or a
@@ -74,7 +74,7 @@ public partial class MainTabView : UserControl
                     {
                         Header = "客户（备注）管理",
                         Name = "CUSTOMERLIST",
-                        Content = new CustomerListView(dialogManger, toastManager)
+                        Content = new CustomerListView(dialogManager, toastManager)
                     };
                     var customerListMenu = new ContextMenu();
                     // Tag carries the owning tab's Name. RemoveTabEvent reads it to find which tab
@@ -107,7 +107,7 @@ public partial class MainTabView : UserControl
                     {
                         Header = "快速回复内容管理",
                         Name = "FASTSENDLIST",
-                        Content = new FastSendListView(dialogManger, toastManager)
+                        Content = new FastSendListView(dialogManager, toastManager)
                     };
 
                     var closeFastsendTabClickMenu = new MenuItem
@@ -137,7 +137,7 @@ public partial class MainTabView : UserControl
                     {
                         Header = "子账号管理",
                         Name = "ACCOUNTINFO",
-                        Content = new AccountInfoView(dialogManger, toastManager)
+                        Content = new AccountInfoView(dialogManager, toastManager)
                     };
 
                     var closeAccountTabClickMenu = new MenuItem
