@@ -49,8 +49,8 @@ namespace RalmeRo.Models.ChatSet
         /// <summary>
         /// Save CharSet information
         /// </summary>
-        /// <param name="svaeInfo"></param>
-        public async Task<ChatSetSaveResponse> saveChatSetInfo(ChatSetObj svaeInfo)
+        /// <param name="saveInfo"></param>
+        public async Task<ChatSetSaveResponse> saveChatSetInfo(ChatSetObj saveInfo)
         {
             ChatSetSaveRequest requestInfo = new Api.ChatSet.ChatSetSaveRequest();
 
@@ -59,11 +59,11 @@ namespace RalmeRo.Models.ChatSet
             string currUId = getCurrUser().getActiveCurrUser().curruser_uid;
             requestInfo.userid = currUId;
 
-            if(string.IsNullOrEmpty(svaeInfo.chatset_uid))
+            if(string.IsNullOrEmpty(saveInfo.chatset_uid))
             {
-                svaeInfo.chatset_uid = currUId;
+                saveInfo.chatset_uid = currUId;
             }
-            requestInfo.saveinfo = svaeInfo;
+            requestInfo.saveinfo = saveInfo;
 
             return await getChatSetApi().saveChatSetInfo(requestInfo);
         }
@@ -181,9 +181,7 @@ namespace RalmeRo.Models.ChatSet
                 ChatSetGroupNewInfoRequest request = new ChatSetGroupNewInfoRequest();
                 request.userid = getCurrUser().getActiveCurrUser().curruser_uid;
 
-                ChatSetGroupNewInfoResponse response = await getChatSetApi().getChatSetGroupNewInfo(request);
-
-                return response;
+                return await getChatSetApi().getChatSetGroupNewInfo(request);
             }
             catch (Exception ex)
             {
@@ -349,9 +347,7 @@ namespace RalmeRo.Models.ChatSet
             request.chatsetid = chatsetId;
             request.newgroupid = groupId;
 
-            // Goes to saveChatsetGroupInfo, whose name differs from saveChatSetGroupInfo used for
-            // group saves only by letter case.
-            return await getChatSetApi().saveChatsetGroupInfo(request);
+            return await getChatSetApi().saveChatSetChgGroupInfo(request);
         }
     }
 }

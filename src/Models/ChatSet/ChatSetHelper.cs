@@ -132,21 +132,20 @@ namespace RalmeRo.Models.ChatSet
                 int addNum = addInfo.AddNum;
                 string chatType = addInfo.ChatType;
                 bool isOK = true;
-                string retMsg = string.Empty;
-                string retMsg1 = "Success";
+                string retMsg = "Success";
 
                 //2.1 获取分组信息
                 var groupInfo = getGroupInfo(groupid);
                 if (!groupInfo.success)
                 {
                     isOK = false;
-                    retMsg1 = groupInfo.message;
+                    retMsg = groupInfo.message;
                 }
                 else
                 {
                     // addInfo.Platform holds the account id. It is stored as chatset_accountid and
                     // is also used to look up the platform code.
-                    string accountIds = addInfo.Platform;
+                    string accountId = addInfo.Platform;
                     string platCode = string.Empty;
 
                     //获取platform信息
@@ -159,7 +158,7 @@ namespace RalmeRo.Models.ChatSet
                     {
                         foreach(var item in lisInfo)
                         {
-                            if (item.accountid== accountIds)
+                            if (item.accountid== accountId)
                             {
                                 platCode =item.platcode;
                             }
@@ -171,7 +170,7 @@ namespace RalmeRo.Models.ChatSet
                     if ((allNum + addNum) > QiGlobal.MAX_CHAT_NUM)
                     {
                         isOK = false;
-                        retMsg1 = "超过每组最大数量，每组最多添加"+ QiGlobal.MAX_CHAT_NUM.ToString() +"个应用";
+                        retMsg = "超过每组最大数量，每组最多添加"+ QiGlobal.MAX_CHAT_NUM.ToString() +"个应用";
                     }
                     else
                     {
@@ -188,7 +187,7 @@ namespace RalmeRo.Models.ChatSet
                             baseObj.chatset_selfcolor = addInfo.SelfColor;
                             baseObj.chatset_targetlang = addInfo.TargetLang;
                             baseObj.chatset_targetcolor = addInfo.TargetColor;
-                            baseObj.chatset_accountid = accountIds;
+                            baseObj.chatset_accountid = accountId;
                             baseObj.chatset_platform = platCode;
 
                             // Proxy fields are copied only when IsProxy is set. Otherwise they
@@ -208,7 +207,7 @@ namespace RalmeRo.Models.ChatSet
                             if (!saveRes.success)
                             {
                                 isOK = false;
-                                retMsg1 = saveRes.message;
+                                retMsg = saveRes.message;
                             }
                         }
 
@@ -217,7 +216,7 @@ namespace RalmeRo.Models.ChatSet
 
                 }
                 rtnObj.result = isOK;
-                rtnObj.message = retMsg1;
+                rtnObj.message = retMsg;
                 return rtnObj;
             }
             catch (Exception ex)
@@ -461,9 +460,6 @@ namespace RalmeRo.Models.ChatSet
 
                 using (ChatsetContext dbContext = new ChatsetContext())
                 {
-                    string chatsetId = saveInfo.chatset_id;
-
-
                     //更新原数据信息
 
                     newId = long.Parse(saveInfo.chatset_id);
@@ -522,9 +518,6 @@ namespace RalmeRo.Models.ChatSet
 
                 using (ChatsetContext dbContext = new ChatsetContext())
                 {
-                    string chatsetId = saveInfo.chatset_id;
-
-
                     //更新原数据信息
 
                     newId = long.Parse(saveInfo.chatset_id);
@@ -1052,7 +1045,6 @@ namespace RalmeRo.Models.ChatSet
         {
             try
             {
-                var rtnObj = new ChatSetNewTitleResponse();
                 string userId = getCurrUser().getActiveCurrUser().curruser_uid;
 
 
@@ -1155,12 +1147,12 @@ namespace RalmeRo.Models.ChatSet
             {
                 using (ChatgroupContext dbContext = new ChatgroupContext())
                 {
-                    int aa = dbContext.tbl_chatgroup.Where(
+                    int sameInxNum = dbContext.tbl_chatgroup.Where(
                         t => t.chatgroup_uid == userId
                         && t.chatgroup_id != groupId
                         && t.chatgroup_inx == groupInx
                         ).Count();
-                    if (aa > 0)
+                    if (sameInxNum > 0)
                     {
                         //获得列表
                         List<ChatgroupEntity> lisObj = dbContext.tbl_chatgroup.Where(
@@ -1171,7 +1163,6 @@ namespace RalmeRo.Models.ChatSet
 
                         int compareInx = groupInx;
 
-                        int cntNum = 0;
                         foreach (var item in lisObj)
                         {
                             if (item.chatgroup_inx > compareInx)
@@ -1182,7 +1173,6 @@ namespace RalmeRo.Models.ChatSet
                             {
                                 item.chatgroup_inx = item.chatgroup_inx + 1;
                                 groupInx++;
-                                cntNum++;
 
                                 dbContext.Update(item);
                                 dbContext.SaveChanges();
@@ -1508,12 +1498,12 @@ namespace RalmeRo.Models.ChatSet
                     List<ChatSetGroupInfoObj> list = new List<ChatSetGroupInfoObj>();
 
                     //获得信息
-                    var aa = dbContext.tbl_chatgroup.AsNoTracking().Where(
+                    var groupList = dbContext.tbl_chatgroup.AsNoTracking().Where(
                         t => t.chatgroup_uid == userId
                         ).OrderBy(t => t.chatgroup_inx).ToList();
-                    if (aa.Count() > 0)
+                    if (groupList.Count() > 0)
                     {
-                        foreach (var item in aa)
+                        foreach (var item in groupList)
                         {
                             ChatSetGroupInfoObj obj = new ChatSetGroupInfoObj();
                             long groupId = item.chatgroup_id;
@@ -1563,12 +1553,12 @@ namespace RalmeRo.Models.ChatSet
                 using (ChatgroupContext dbContext = new ChatgroupContext())
                 {
                     //获得列表信息
-                    var aa = dbContext.tbl_chatgroup.AsNoTracking().Where(
+                    var groupList = dbContext.tbl_chatgroup.AsNoTracking().Where(
                         t => t.chatgroup_uid == userId
                         ).OrderBy(t => t.chatgroup_inx).ToList();
-                    if (aa.Count() > 0)
+                    if (groupList.Count() > 0)
                     {
-                        foreach (var item in aa)
+                        foreach (var item in groupList)
                         {
                             ComboOption obj = new ComboOption();
                             string numTitle = item.chatgroup_inx.ToString("D2");
@@ -1617,7 +1607,7 @@ namespace RalmeRo.Models.ChatSet
                         //删除组下的所有明细
                         using (ChatsetContext dbContext1 = new ChatsetContext())
                         {
-                            int itemNum1 = dbContext1.tbl_chatset.Where(
+                            dbContext1.tbl_chatset.Where(
                             t => t.chatset_groupid == long.Parse(groupId)
                             && t.chatset_uid == userId
                             ).ExecuteDelete();
@@ -1660,13 +1650,13 @@ namespace RalmeRo.Models.ChatSet
 
                         using (ChatgroupContext dbContext1 = new ChatgroupContext())
                         {
-                            var aa = dbContext1.tbl_chatgroup.AsNoTracking().Where(
+                            var groupList = dbContext1.tbl_chatgroup.AsNoTracking().Where(
                            t => t.chatgroup_id != groupId
                            && t.chatgroup_uid == userId
                            ).OrderBy(t => t.chatgroup_inx).ToList();
-                            if(aa.Count>0)
+                            if(groupList.Count>0)
                             {
-                                foreach(var item in aa)
+                                foreach(var item in groupList)
                                 {
                                     ChatSetGroupComboStoreItem modelitem=new ChatSetGroupComboStoreItem();
                                     modelitem.value = item.chatgroup_id.ToString();

@@ -99,7 +99,7 @@ namespace RalmeRo.Models.Api.ChatSet
         /// <summary>
         /// 变更聊天所在分组
         /// </summary>
-        public Task<BoolResponse> saveChatsetGroupInfo(SaveChatsetChgGroupRequest req) =>
+        public Task<BoolResponse> saveChatSetChgGroupInfo(SaveChatsetChgGroupRequest req) =>
             postApi("savechatsetchggroup", req, m => new BoolResponse { result = false, message = m });
 
         /// <summary>

@@ -47,8 +47,7 @@ namespace RalmeRo.Models.Api.Script
                 postRequest.ver = "V2.0";
                 string post_json = JsonConvert.SerializeObject(postRequest);
                 string result = await getRestApi().getWebApiResponse(this._getScriptUrl, post_json).ConfigureAwait(false);
-                string scriptclj = ScriptUtil.Decode(result);
-                return scriptclj;
+                return ScriptUtil.Decode(result);
 
             }
             catch (Exception ex)

@@ -17,7 +17,6 @@ namespace RalmeRo.Models.Api.Script
             byte[] byIV = System.Text.Encoding.ASCII.GetBytes(IV_64);
 
             DES cryptoProvider = DES.Create();
-            int i = cryptoProvider.KeySize;
             MemoryStream ms = new MemoryStream();
             CryptoStream cst = new CryptoStream(ms, cryptoProvider.CreateEncryptor(byKey, byIV), CryptoStreamMode.Write);
 
