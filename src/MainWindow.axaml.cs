@@ -24,9 +24,9 @@ namespace RalmeRo
             e.Cancel = true;
 
             //联动封闭
-            if (this.DataContext is MainWindowViewModel mainWindodwViewModel)
+            if (this.DataContext is MainWindowViewModel mainWindowViewModel)
             {
-                mainWindodwViewModel.closeMainWindow();
+                mainWindowViewModel.closeMainWindow();
             }
         } 
 

@@ -22,8 +22,7 @@ namespace RalmeRo.Models
     {
         public static string getFileRootPath()
         {
-            var path = Environment.CurrentDirectory.ToString() + "/TrFiles";
-            return path;
+            return Environment.CurrentDirectory + "/TrFiles";
         }
 
         /// <summary>
@@ -464,7 +463,7 @@ namespace RalmeRo.Models
         /// <summary>
         /// 验证手机号码
         /// </summary>
-        public static bool isMoblile(string mobileNumber)
+        public static bool isMobile(string mobileNumber)
         {
             try
             {
@@ -485,8 +484,8 @@ namespace RalmeRo.Models
             {
                 // Local part and domain labels must start and end with a letter or digit; the last
                 // label is 2 to 9 letters.
-                string mobileRegex = @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
-                return Regex.IsMatch(email, mobileRegex);
+                string emailRegex = @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
+                return Regex.IsMatch(email, emailRegex);
             }
             catch (Exception)
             {
@@ -536,8 +535,7 @@ namespace RalmeRo.Models
         {
             // Tags are stripped before entities, and both are deleted, not decoded. Example:
             // "<b>a&amp;b</b>" becomes "ab".
-            string txt = Regex.Replace(Regex.Replace(html, @"<[^>]+>", ""), "&[^;]+;", "");
-            return txt;
+            return Regex.Replace(Regex.Replace(html, @"<[^>]+>", ""), "&[^;]+;", "");
         }
 
         /// <summary>
@@ -555,23 +553,23 @@ namespace RalmeRo.Models
         /// 把字符中的html标签，取出放到列表里，在字符里放置标签id
         /// </summary>
         /// <param name="html"></param>
-        public static TransSourceHtmlSplitObj splitStrinbByHtml(string html)
+        public static TransSourceHtmlSplitObj splitStringByHtml(string html)
         {
             var obj = new TransSourceHtmlSplitObj();
-            string xlString = html;
+            string sourceText = html;
             List<string> htmlList = new List<string>();
             CompareInfo ci = CultureInfo.InvariantCulture.CompareInfo;
             int i = 0;
             //匹配a
-            int aIndex = ci.IndexOf(xlString, "<a ", CompareOptions.IgnoreCase);
+            int aIndex = ci.IndexOf(sourceText, "<a ", CompareOptions.IgnoreCase);
             while (aIndex != -1)
             {
                 int aIndex2Add = 4;
-                int aDIndex2 = ci.IndexOf(xlString, "</a>", CompareOptions.IgnoreCase);
+                int aDIndex2 = ci.IndexOf(sourceText, "</a>", CompareOptions.IgnoreCase);
                 if (aDIndex2 == -1)
                 {
                     aIndex2Add = 3;
-                    aDIndex2 = ci.IndexOf(xlString, " a>", CompareOptions.IgnoreCase);
+                    aDIndex2 = ci.IndexOf(sourceText, " a>", CompareOptions.IgnoreCase);
 
                 }
                 // When the end marker lies before the start, the loop stops and the rest of the
@@ -581,159 +579,159 @@ namespace RalmeRo.Models
                     break;
                 }
                 int aLen = aDIndex2 - aIndex + aIndex2Add;
-                string aStr = xlString.Substring(aIndex, aLen);
+                string aStr = sourceText.Substring(aIndex, aLen);
                 htmlList.Add(aStr);
                 // Replace swaps every copy of the same text, so a repeated tag leaves one list
                 // entry and several equal placeholders, and buildTargetString restores them all.
-                xlString = xlString.Replace(aStr, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(aStr, "{" + i.ToString() + "}");
                 i++;
                 // The search restarts on the shortened string; placeholders hold no "<", so they
                 // are never matched again.
-                aIndex = ci.IndexOf(xlString, "<a ", CompareOptions.IgnoreCase);
+                aIndex = ci.IndexOf(sourceText, "<a ", CompareOptions.IgnoreCase);
             }
 
             //替换帧图片img
-            int imgIndex = ci.IndexOf(xlString, "<img ", CompareOptions.IgnoreCase);
+            int imgIndex = ci.IndexOf(sourceText, "<img ", CompareOptions.IgnoreCase);
             while (imgIndex != -1)
             {
                 // The end is the first ">" anywhere in the current string, which is why anchors
                 // are taken out first: their inner ">" characters are gone before the opening tags
                 // are cut.
-                int imgDindex = xlString.IndexOf(">");
+                int imgDindex = sourceText.IndexOf(">");
                 if (imgDindex <= imgIndex)
                 {
                     break;
                 }
                 int imgLen = imgDindex - imgIndex + 1;
-                string imgStr = xlString.Substring(imgIndex, imgLen);
+                string imgStr = sourceText.Substring(imgIndex, imgLen);
                 htmlList.Add(imgStr);
-                xlString = xlString.Replace(imgStr, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(imgStr, "{" + i.ToString() + "}");
                 i++;
-                imgIndex = ci.IndexOf(xlString, "<img ", CompareOptions.IgnoreCase);
+                imgIndex = ci.IndexOf(sourceText, "<img ", CompareOptions.IgnoreCase);
             }
 
             //替换<image 
-            int imageIndex = ci.IndexOf(xlString, "<image ", CompareOptions.IgnoreCase);
+            int imageIndex = ci.IndexOf(sourceText, "<image ", CompareOptions.IgnoreCase);
             while (imageIndex != -1)
             {
-                int imageDIndex = xlString.IndexOf(">");
+                int imageDIndex = sourceText.IndexOf(">");
                 if (imageDIndex <= imageIndex)
                 {
                     break;
                 }
                 int imageLen = imageDIndex - imageIndex + 1;
-                string imageStr = xlString.Substring(imageIndex, imageLen);
+                string imageStr = sourceText.Substring(imageIndex, imageLen);
                 htmlList.Add(imageStr);
-                xlString = xlString.Replace(imageStr, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(imageStr, "{" + i.ToString() + "}");
                 i++;
-                imageIndex = ci.IndexOf(xlString, "<image ", CompareOptions.IgnoreCase);
+                imageIndex = ci.IndexOf(sourceText, "<image ", CompareOptions.IgnoreCase);
             }
 
             //替换<div 
-            int divIndex = ci.IndexOf(xlString, "<div ", CompareOptions.IgnoreCase);
+            int divIndex = ci.IndexOf(sourceText, "<div ", CompareOptions.IgnoreCase);
             while (divIndex != -1)
             {
-                int divDIndex = xlString.IndexOf(">");
+                int divDIndex = sourceText.IndexOf(">");
                 if (divDIndex <= divIndex)
                 {
                     break;
                 }
                 int divLen = divDIndex - divIndex + 1;
-                string divStr = xlString.Substring(divIndex, divLen);
+                string divStr = sourceText.Substring(divIndex, divLen);
                 htmlList.Add(divStr);
-                xlString = xlString.Replace(divStr, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(divStr, "{" + i.ToString() + "}");
                 i++;
-                divIndex = ci.IndexOf(xlString, "<div ", CompareOptions.IgnoreCase);
+                divIndex = ci.IndexOf(sourceText, "<div ", CompareOptions.IgnoreCase);
             }
 
             //替换<span 
-            int spanIndex = ci.IndexOf(xlString, "<span ", CompareOptions.IgnoreCase);
+            int spanIndex = ci.IndexOf(sourceText, "<span ", CompareOptions.IgnoreCase);
             while (spanIndex != -1)
             {
-                int spanDIndex = xlString.IndexOf(">");
+                int spanDIndex = sourceText.IndexOf(">");
                 if (spanDIndex <= spanIndex)
                 {
                     break;
                 }
                 int spanLen = spanDIndex - spanIndex + 1;
-                string spanStr = xlString.Substring(spanIndex, spanLen);
+                string spanStr = sourceText.Substring(spanIndex, spanLen);
                 htmlList.Add(spanStr);
-                xlString = xlString.Replace(spanStr, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(spanStr, "{" + i.ToString() + "}");
                 i++;
-                spanIndex = ci.IndexOf(xlString, "<span ", CompareOptions.IgnoreCase);
+                spanIndex = ci.IndexOf(sourceText, "<span ", CompareOptions.IgnoreCase);
             }
 
 
             //替换<p 
 
-            int pIndex = ci.IndexOf(xlString, "<p ", CompareOptions.IgnoreCase);
+            int pIndex = ci.IndexOf(sourceText, "<p ", CompareOptions.IgnoreCase);
             while (pIndex != -1)
             {
-                int pDIndex = xlString.IndexOf(">");
+                int pDIndex = sourceText.IndexOf(">");
                 if (pDIndex <= pIndex)
                 {
                     break;
                 }
                 int pLen = pDIndex - pIndex + 1;
-                string pStr = xlString.Substring(pIndex, pLen);
+                string pStr = sourceText.Substring(pIndex, pLen);
                 htmlList.Add(pStr);
-                xlString = xlString.Replace(pStr, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(pStr, "{" + i.ToString() + "}");
                 i++;
-                pIndex = ci.IndexOf(xlString, "<p ", CompareOptions.IgnoreCase);
+                pIndex = ci.IndexOf(sourceText, "<p ", CompareOptions.IgnoreCase);
             }
 
             //替换 </   标签
-            int svgIndex = ci.IndexOf(xlString, "</", CompareOptions.IgnoreCase);
-            while (svgIndex != -1)
+            int closeIndex = ci.IndexOf(sourceText, "</", CompareOptions.IgnoreCase);
+            while (closeIndex != -1)
             {
-                int svgDIndex = xlString.IndexOf(">");
-                if (svgDIndex <= svgIndex)
+                int closeDIndex = sourceText.IndexOf(">");
+                if (closeDIndex <= closeIndex)
                 {
                     break;
                 }
-                int svgLen = svgDIndex - svgIndex + 1;
-                string svgStr = xlString.Substring(svgIndex, svgLen);
-                htmlList.Add(svgStr);
-                xlString = xlString.Replace(svgStr, "{" + i.ToString() + "}");
+                int closeLen = closeDIndex - closeIndex + 1;
+                string closeStr = sourceText.Substring(closeIndex, closeLen);
+                htmlList.Add(closeStr);
+                sourceText = sourceText.Replace(closeStr, "{" + i.ToString() + "}");
                 i++;
-                svgIndex = ci.IndexOf(xlString, "</", CompareOptions.IgnoreCase);
+                closeIndex = ci.IndexOf(sourceText, "</", CompareOptions.IgnoreCase);
             }
 
             //替换[[ ]]
-            int sqIndex2 = ci.IndexOf(xlString, "[[", CompareOptions.IgnoreCase);
+            int sqIndex2 = ci.IndexOf(sourceText, "[[", CompareOptions.IgnoreCase);
             while (sqIndex2 != -1)
             {
-                int sqDIndex2 = xlString.IndexOf("]]");
+                int sqDIndex2 = sourceText.IndexOf("]]");
                 if (sqDIndex2 <= sqIndex2)
                 {
                     break;
                 }
                 int sq2Len = sqDIndex2 - sqIndex2 + 2;
-                string sqStr2 = xlString.Substring(sqIndex2, sq2Len);
+                string sqStr2 = sourceText.Substring(sqIndex2, sq2Len);
                 // Only the inner text is stored, so the brackets do not come back after
                 // translation. Example: "[[OK]]" restores as "OK".
                 string sqtStr2 = sqStr2.Replace("[[", "").Replace("]]", "");
                 htmlList.Add(sqtStr2);
-                xlString = xlString.Replace(sqStr2, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(sqStr2, "{" + i.ToString() + "}");
                 i++;
-                sqIndex2 = ci.IndexOf(xlString, "[[", CompareOptions.IgnoreCase);
+                sqIndex2 = ci.IndexOf(sourceText, "[[", CompareOptions.IgnoreCase);
             }
             //替换[ ]
-            int sqIndex = ci.IndexOf(xlString, "[", CompareOptions.IgnoreCase);
+            int sqIndex = ci.IndexOf(sourceText, "[", CompareOptions.IgnoreCase);
             while (sqIndex != -1)
             {
-                int sqDIndex = xlString.IndexOf("]");
+                int sqDIndex = sourceText.IndexOf("]");
                 if (sqDIndex <= sqIndex)
                 {
                     break;
                 }
                 int sqLen = sqDIndex - sqIndex + 1;
-                string sqStr = xlString.Substring(sqIndex, sqLen);
+                string sqStr = sourceText.Substring(sqIndex, sqLen);
                 string sqtStr = sqStr.Replace("[", "").Replace("]", "");
                 htmlList.Add(sqtStr);
-                xlString = xlString.Replace(sqStr, "{" + i.ToString() + "}");
+                sourceText = sourceText.Replace(sqStr, "{" + i.ToString() + "}");
                 i++;
-                sqIndex = ci.IndexOf(xlString, "[", CompareOptions.IgnoreCase);
+                sqIndex = ci.IndexOf(sourceText, "[", CompareOptions.IgnoreCase);
             }
 
             // isHtml is set when at least one piece was cut out, whether tag or bracket.
@@ -742,7 +740,7 @@ namespace RalmeRo.Models
                 obj.isHtml = true;
             }
 
-            obj.sourceText = xlString;
+            obj.sourceText = sourceText;
             obj.htmlList = htmlList;
 
             return obj;
@@ -932,8 +930,7 @@ namespace RalmeRo.Models
             if (!string.IsNullOrEmpty(hzStr))
             {
                 hzStr = hzStr.Trim();
-                var pzfirstStr = ToolGood.Words.FirstPinyin.WordsHelper.GetFirstPinyin(hzStr);
-                mchName = pzfirstStr;
+                mchName = ToolGood.Words.FirstPinyin.WordsHelper.GetFirstPinyin(hzStr);
             }
             if (len > 0 && mchName.Length > len)
             {

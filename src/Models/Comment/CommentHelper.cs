@@ -221,7 +221,7 @@ namespace RalmeRo.Models.Comment
                     var query = searchQuery(ctx, info.uId, info.isAll ? string.Empty : info.searchKey);
                     if (!info.isAll)
                     {
-                        if (info.commenItems != null && info.commenItems.Count > 0) query = query.Where(t => info.commenItems.Contains(t.comment_id));
+                        if (info.commentItems != null && info.commentItems.Count > 0) query = query.Where(t => info.commentItems.Contains(t.comment_id));
                         if (info.startTime > DateTime.MinValue) query = query.Where(t => t.comment_updatetime >= info.startTime);
                         if (info.endTime > DateTime.MinValue) query = query.Where(t => t.comment_updatetime <= info.endTime);
                         if (info.statusItems != null && info.statusItems.Count > 0) query = query.Where(t => info.statusItems.Contains(t.comment_status));

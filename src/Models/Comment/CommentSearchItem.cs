@@ -21,7 +21,7 @@ namespace RalmeRo.Models.Comment
     }
 
     /// <summary>
-    /// Export filter; commenItems may be null, and startTime/endTime and statusItems narrow which
+    /// Export filter; commentItems may be null, and startTime/endTime and statusItems narrow which
     /// notes are chosen.
     /// </summary>
     public class CommentExportInfo
@@ -29,7 +29,7 @@ namespace RalmeRo.Models.Comment
 
         public string uId { get; set; }
         public bool isAll { get; set; }
-        public List<long>? commenItems { get; set; }
+        public List<long>? commentItems { get; set; }
         public DateTime startTime { get; set; }
         public DateTime endTime { get; set; }
         public List<int> statusItems { get; set; }

@@ -31,7 +31,7 @@ namespace RalmeRo.Models.Data
             }
             return _curruserJsonFilePath;
         }
-        private string getRemindJosnFilePath()
+        private string getRemindJsonFilePath()
         {
             if (string.IsNullOrEmpty(_curruserRemindFilePath))
             {
@@ -149,7 +149,7 @@ namespace RalmeRo.Models.Data
         {
             try
             {
-                string setPath = getRemindJosnFilePath();
+                string setPath = getRemindJsonFilePath();
                 //首先删除本节点
                 if (System.IO.File.Exists(setPath)) System.IO.File.Delete(setPath);
 
@@ -192,7 +192,7 @@ namespace RalmeRo.Models.Data
             {
                 RemindLoginInfo info = new RemindLoginInfo();
 
-                string setPath = getRemindJosnFilePath();
+                string setPath = getRemindJsonFilePath();
 
                 if (System.IO.File.Exists(setPath))
                 {

@@ -154,7 +154,7 @@ namespace RalmeRo.Models.FastMessage
 
                 int count = queryer.Count();
                 //计算总页数
-                int totalPage = (int)Math.Ceiling((decimal)count / (decimal)pagesize);
+                int totalPage = (int)Math.Ceiling((decimal)count / pagesize);
                 // An empty result still reports one page, e.g. count 0 gives totalPage 1; 51 rows
                 // at size 50 gives 2.
                 if (totalPage <= 0) totalPage = 1;

@@ -105,7 +105,7 @@ namespace RalmeRo.Models.SingBox
             string resolvedRemoteHost = ResolveRemoteHost(remoteHost);
 
             // Windows 强制代理打破层的核心应用级拦截路由
-            string rulesPath = $" [\r\n                {{ \"domain\": [ \"{remoteHost}\" ], \"server\": \"local_dns\" }}\r\n            ]";
+            string dnsRules = $" [\r\n                {{ \"domain\": [ \"{remoteHost}\" ], \"server\": \"local_dns\" }}\r\n            ]";
 
             string outboundConfig;
             // Anything whose type contains "socks" in any case uses SOCKS5; every other type,
@@ -150,7 +150,7 @@ namespace RalmeRo.Models.SingBox
                         {{ ""tag"": ""local_dns"", ""type"": ""tcp"", ""server"": ""223.5.5.5"", ""server_port"": 53 }}
                     ],
                     ""cache_capacity"": 1024,
-                    ""rules"": {rulesPath},
+                    ""rules"": {dnsRules},
                     ""final"": ""remote_dns"",
                     ""strategy"": ""prefer_ipv4""
                 }},               

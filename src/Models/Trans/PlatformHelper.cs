@@ -98,7 +98,7 @@ namespace RalmeRo.Models.Trans
         /// </summary>
         public async Task<bool> resetPlatformList()
         {
-            bool reault = true;
+            bool result = true;
             GetMemberPlatformListResponse response = await getRemotePlatformList().ConfigureAwait(false);
 
             if(response != null)
@@ -114,10 +114,10 @@ namespace RalmeRo.Models.Trans
             }
             else
             {
-                reault = false;
+                result = false;
             }
 
-            return reault;
+            return result;
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace RalmeRo.Models.Trans
         /// </summary>
         public List<MemberPlatformInfo> getPlatformList()
         {
-            List<MemberPlatformInfo> reault = new List<MemberPlatformInfo>();
+            List<MemberPlatformInfo> result = new List<MemberPlatformInfo>();
             string filePath = getPlatformListPath();
             
             string content = string.Empty;
@@ -182,17 +182,17 @@ namespace RalmeRo.Models.Trans
                 TransPlatformListObj? obj = JsonConvert.DeserializeObject<TransPlatformListObj>(content);
                 if (obj != null)
                 {
-                    reault = obj.items;
+                    result = obj.items;
 
                 }
             }
 
-            return reault;
+            return result;
         }
 
         private bool resetMemberPlatformLang(GetMemberPlatformLangRequest request)
         {
-            bool reault = true;
+            bool result = true;
             GetMemberPlatformLangResponse response = getPlatformApi().getMemberPlatformLangList(request);
 
             if (response != null)
@@ -207,10 +207,10 @@ namespace RalmeRo.Models.Trans
             }
             else
             {
-                reault = false;
+                result = false;
             }
 
-            return reault;
+            return result;
         }
 
         /// <summary>

@@ -72,11 +72,11 @@ namespace RalmeRo.Models.Trans
                             // This value is the length of the tag, not its end position. For "x<a
                             // href=1>y", preindex is 1 and '>' is at 10, so the length is 10. If
                             // no '>' follows, the rest stays as it is and the loop ends.
-                            int endpreindex = newSourceText.IndexOf(">", preindex) - preindex + 1;
-                            if (endpreindex <= 0) { break; }
-                            string spntext = newSourceText.Substring(preindex, endpreindex);
+                            int tagLen = newSourceText.IndexOf(">", preindex) - preindex + 1;
+                            if (tagLen <= 0) { break; }
+                            string tagText = newSourceText.Substring(preindex, tagLen);
                             // Replace removes every identical copy of the tag in one pass.
-                            newSourceText = newSourceText.Replace(spntext, "");
+                            newSourceText = newSourceText.Replace(tagText, "");
 
                             preindex = newSourceText.IndexOf("<a ");
                         }
@@ -212,7 +212,7 @@ namespace RalmeRo.Models.Trans
 
             // Markup is split off so that language checks and the service see plain text only. The
             // lookups in history and the cache still use the full original text.
-            TransSourceHtmlSplitObj splitHtmlInfo = QiUtil.splitStrinbByHtml(sourceText);
+            TransSourceHtmlSplitObj splitHtmlInfo = QiUtil.splitStringByHtml(sourceText);
             string pureSourceText = splitHtmlInfo.sourceText;
 
             string result = string.Empty;
@@ -380,15 +380,12 @@ namespace RalmeRo.Models.Trans
                 List<ChatLogItemObj> chatLogItems = new List<ChatLogItemObj>();
                 List<ChatCacheItemObj> chatCacheItems = new List<ChatCacheItemObj>();
 
-                int nnn = 0;
                 foreach (BatchTransMessageRequestItem item in items)
                 {
 
-                    nnn++;
-
                     string sourceText = item.sourceText;
 
-                    TransSourceHtmlSplitObj splitHtmlInfo = QiUtil.splitStrinbByHtml(sourceText);
+                    TransSourceHtmlSplitObj splitHtmlInfo = QiUtil.splitStringByHtml(sourceText);
                     string pureSourceText = splitHtmlInfo.sourceText;
                     string targetText = string.Empty;
 

@@ -4,8 +4,8 @@ using Xunit;
 namespace RalmeRo.Tests.Rules
 {
     /// <summary>
-    /// The first commit's rules that the jobs rest on: markup kept through translation, default group
-    /// titles, chat colours and the sign-in validators.
+    /// QiUtil's rules: markup kept through translation, default group titles, chat colours and the
+    /// sign-in validators.
     /// </summary>
     public class QiUtilRulesTests
     {
@@ -13,7 +13,7 @@ namespace RalmeRo.Tests.Rules
         public void Markup_IsTakenOutForTranslationAndPutBackInTheTarget()
         {
             string html = "Hi <a href=\"https://x.example/\">link</a> look <img src=\"a.png\"> bye";
-            var split = QiUtil.splitStrinbByHtml(html);
+            var split = QiUtil.splitStringByHtml(html);
 
             Assert.True(split.isHtml);
             Assert.DoesNotContain("<", split.sourceText);
@@ -21,7 +21,7 @@ namespace RalmeRo.Tests.Rules
             string target = QiUtil.buildTargetString("[en] " + split.sourceText, split.htmlList);
             Assert.Equal("[en] " + html, target);
 
-            var plain = QiUtil.splitStrinbByHtml("no markup here");
+            var plain = QiUtil.splitStringByHtml("no markup here");
             Assert.False(plain.isHtml);
             Assert.Equal("no markup here", plain.sourceText);
         }
