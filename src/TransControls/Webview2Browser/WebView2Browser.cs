@@ -210,24 +210,13 @@ namespace RalmeRo.TransControls.Webview2Browser
                 byte[] addrField;
                 // IPv4 and IPv6 literals are sent as raw address bytes (4 or 16); anything else is
                 // sent as a length-prefixed ASCII domain name.
-                if (IPAddress.TryParse(destHost, out var ip))
+                if (IPAddress.TryParse(destHost, out var ip) && ip.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    if (ip.AddressFamily == AddressFamily.InterNetwork)
-                    {
-                        atyp = ATYP_IPV4; addrField = ip.GetAddressBytes();
-                    }
-                    else if (ip.AddressFamily == AddressFamily.InterNetworkV6)
-                    {
-                        atyp = ATYP_IPV6; addrField = ip.GetAddressBytes();
-                    }
-                    else
-                    {
-                        var domainBytes = Encoding.ASCII.GetBytes(destHost);
-                        atyp = ATYP_DOMAIN;
-                        addrField = new byte[1 + domainBytes.Length];
-                        addrField[0] = (byte)domainBytes.Length;
-                        Buffer.BlockCopy(domainBytes, 0, addrField, 1, domainBytes.Length);
-                    }
+                    atyp = ATYP_IPV4; addrField = ip.GetAddressBytes();
+                }
+                else if (ip != null && ip.AddressFamily == AddressFamily.InterNetworkV6)
+                {
+                    atyp = ATYP_IPV6; addrField = ip.GetAddressBytes();
                 }
                 else
                 {
